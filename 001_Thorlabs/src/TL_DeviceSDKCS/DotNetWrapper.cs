@@ -4,6 +4,9 @@ namespace TL_DeviceSDKCS
 {
     public class DotNetWrapper
     {
+        // name of the native SDK library
+        public const string tlDeviceSdkDLL = "TL_DeviceSDK.dll";
+
         // string length
         private static int stringLength = 512;
 

@@ -28,7 +28,7 @@ namespace TL_DeviceSDKCS
             var errorCode = GetError(hObj, out errorMessage);
             // The device's error text comes first and the caller's message is appended to it; with
             // string.Empty only the device text is used.
-            if (errorCode != _ErrorStatus.ErrNone)
+            if (errorCode != _ErrorStatus.NoError)
                 throw new tlException(errorMessage + message, errorCode);
         }
 
