@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using Thorlabs.Device.Plugin.Model;
 using Prism.Mvvm;
 using TL_DeviceSDKCS;
-using Thorlabs.Device.Plugin.Common;
 
 namespace Thorlabs.Device.Plugin.ChildWindows
 {

@@ -1,5 +1,4 @@
 using System.Windows;
-using Thorlabs.Device.Plugin.Common;
 using Thorlabs.Device.Plugin.Model;
 using Prism.Mvvm;
 

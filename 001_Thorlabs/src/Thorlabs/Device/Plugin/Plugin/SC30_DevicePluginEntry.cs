@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Thorlabs.Device.Shared.Common;
 using Thorlabs.Device.Shared;
 using Thorlabs.PluginInterfaces;
 using Thorlabs.Device.Shared.Interfaces;
@@ -108,7 +107,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             {
                 // The string alternates serial and descriptor, e.g.
                 // "S1,v4883&p4110&SC30&Thorlabs&1.0&COM3&COM,", so fields are read in pairs.
-                List<string> results = strAvailableResults.TrimEnd('\0').Split(',').Where(result => !result.StartsWith("\0")).ToList();
+                List<string> results = strAvailableResults.TrimEnd('\0').Split(',').Where(result => !result.StartsWith("\0", StringComparison.Ordinal)).ToList();
                 if (results.Count > 1)
                 {
                     // Steps by two and stops before a lone trailing field, so an odd-length list

@@ -148,7 +148,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             // The label depends on the mode, while the colour depends only on the enable state.
             // Modes other than the four listed keep the old label.
-            if (ActiveMode == _ShutterControlMode.Normal)
+            if (ActiveMode == _ShutterControlMode.Manual)
             {
                 ShutterEnableButtonContent = _enableChannel ? "Opened" : "Closed";
             }                
@@ -321,7 +321,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             if (this.Main_VM != null)
             {
-                this.Main_VM.UpdateShutterControllerStatus(false);
+                this.Main_VM.UpdateShutterControllerStatus(false, 0);
                 this.Main_VM.ValidateUserSettings();
             }
         }
@@ -597,7 +597,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 Shutter_Settings.ActiveMode = _activeMode;
                 // The settings panel is hidden in Normal and External modes and shown in Internal
                 // and Triggered modes.
-                ShutterSettingsViewVisible = (ActiveMode == _ShutterControlMode.Normal || ActiveMode == _ShutterControlMode.External) ? false : true;
+                ShutterSettingsViewVisible = (ActiveMode == _ShutterControlMode.Manual || ActiveMode == _ShutterControlMode.External) ? false : true;
                 TriggerInfoVisible = (ActiveMode == _ShutterControlMode.Triggered) ? true : false;
                 SyncInfoViewVisible = (Main_VM.SyncEnabledState && Channel_Index == 2) ? true : false;
 
@@ -1161,7 +1161,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 try
                 {
-                    if (ActiveMode == _ShutterControlMode.Normal)
+                    if (ActiveMode == _ShutterControlMode.Manual)
                     {
                         this.EnableChannel = !EnableChannel;
                     }

@@ -52,6 +52,36 @@ namespace Thorlabs.Device.Plugin.ViewModel
     }
 
     /// <summary>
+    /// Shutter ids are the channel numbers, 1 and 2.
+    /// </summary>
+    public enum _ShutterID
+    {
+        Shutter1 = 1,
+        Shutter2 = 2
+    }
+
+    /// <summary>
+    /// Signal type 0 is "Open/Close Time"; any other value is "Frequency/Duty Cycle".
+    /// </summary>
+    public enum _ShutterInternMode_SignalType
+    {
+        Toggle = 0
+    }
+
+    public enum _ShutterTriggeredMode_SignalType
+    {
+        Toggle = 0
+    }
+
+    /// <summary>
+    /// Profile operation values as the device takes them: 1 stores the current settings.
+    /// </summary>
+    public enum _ProfileOperation
+    {
+        Save = 1
+    }
+
+    /// <summary>
     /// Startup is slot 0 and the five profiles take 1 to 5; Default is pinned to 255, so every
     /// value fits in a byte.
     /// </summary>

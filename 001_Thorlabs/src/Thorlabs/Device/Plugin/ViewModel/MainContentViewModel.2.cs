@@ -6,15 +6,12 @@ using System.Windows;
 using System.Windows.Threading;
 
 using Prism.Commands;
-using Prism.Ioc;
 using Prism.Mvvm;
 
 using Thorlabs.Device.Plugin.Model;
 using Thorlabs.Device.Plugin.UserControls;
 
-using TL_PluginInterfaceCS;
 
-using ThorLogging;
 using TL_DeviceSDKCS;
 namespace Thorlabs.Device.Plugin.ViewModel
 {

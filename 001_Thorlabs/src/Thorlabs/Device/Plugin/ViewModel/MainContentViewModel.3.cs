@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Windows.Threading;
 using System.ComponentModel;
-using System.Windows.Interactivity;
 using System.Windows.Media;
 using System.Windows;
 using System.Windows.Controls.Primitives;
@@ -50,7 +49,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                              _sc30_DeviceDataService._comm_port_polling_event_handler_id);
                     // Raises if the unsubscribe left an error on the device handle, so the handler
                     // id stays non-zero and is not cleared in that case.
-                    ErrorHandler.ThrowException(_sc30_DeviceDataService._hDevice.DeviceHandleRef);
+                    ErrorHandler.ThrowException(_sc30_DeviceDataService._hDevice.DeviceHandleRef, string.Empty);
                     _sc30_DeviceDataService._comm_port_polling_event_handler_id = 0;
                 }
             }
@@ -249,7 +248,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     // Channel entries start from defaults and are copied field by field from the
                     // preset; only the fields listed here are carried into the file.
-                    ShutterSettings shutterSettings = new ShutterSettings(null);
+                    ShutterSettings shutterSettings = new ShutterSettings((SC30_DeviceDataService)null);
                     ShutterSettings userSettingShutterSettings = null;
                     if (!bCreate)
                         userSettingShutterSettings = UserSetting_VMs[i].Model.Shutter_Settings_List[ch - 1];
@@ -520,7 +519,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     }
                     else
                     {
-                        ErrorHandler.ThrowException(_sc30_DeviceDataService._hDevice.DeviceHandleRef);
+                        ErrorHandler.ThrowException(_sc30_DeviceDataService._hDevice.DeviceHandleRef, string.Empty);
                     }
                 }));
             }

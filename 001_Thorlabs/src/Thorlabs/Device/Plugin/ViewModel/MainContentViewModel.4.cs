@@ -1,15 +1,12 @@
 using System;
 using System.Windows;
-using System.Windows.Interactivity;
 using System.ComponentModel.Composition;
 using System.Windows.Media;
-using Microsoft.Practices.Unity;
 using System.Collections.Generic;
 //
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
-using Prism.Regions;
 //
 using Thorlabs.PluginInterfaces;
 using Thorlabs.Device.Shared;
@@ -451,7 +448,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // is shorter than two.
                         if(usetShutterSettings == null)
                         {
-                            usetShutterSettings = new Classes.ShutterSettings(null);
+                            usetShutterSettings = new Classes.ShutterSettings((Model.SC30_DeviceDataService)null);
                             userSetting.Model.Shutter_Settings_List.Add(usetShutterSettings);
                         }
                         //set dp
@@ -688,7 +685,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     {
                         // Setting this property to Save asks for the current state to be stored as
                         // the startup profile. The actual work is done by the property setter.
-                        StartupProfileOp = (decimal)_ProfileOperation.Save;
+                        StartupProfileOp = (byte)_ProfileOperation.Save;
 
                     }
                     catch (Exception ex)

@@ -8,11 +8,9 @@ using TL_DeviceSDKCS;
 
 using System.Windows;
 using System.Windows.Media;
-using System.Windows.Interactivity;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
 using System.Collections.Concurrent;
-using Prism.Ioc;
 
 namespace Thorlabs.Device.Plugin.ViewModel
 {

@@ -871,7 +871,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             // Values 0 and 1 cast directly to the IO type; 2 and above always mean an output, e.g.
             // 3 gives OUTPUT with output selection 1.
-            this._io1_TypeSel = curr_trigger1 < 2 ? (_IOType)curr_trigger1 : _IOType.OUTPUT;
+            this._io1_TypeSel = curr_trigger1 < 2 ? (_IOType)curr_trigger1 : _IOType.Output;
             // For values 0 and 1 the previous output selection is left unchanged, though it is
             // still re-announced below.
             if (curr_trigger1 >= 2)
@@ -986,7 +986,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             // Same mapping as trigger 1: 0 and 1 are input types, 2 and above are outputs offset
             // by 2.
-            this._io2_TypeSel = curr_trigger2 < 2 ? (_IOType)curr_trigger2 : _IOType.OUTPUT;
+            this._io2_TypeSel = curr_trigger2 < 2 ? (_IOType)curr_trigger2 : _IOType.Output;
             if (curr_trigger2 >= 2)
             {
                 this._io2_OutputSel = (byte)(curr_trigger2 - 2); // input 0 -> output 1, input 1 -> output 2

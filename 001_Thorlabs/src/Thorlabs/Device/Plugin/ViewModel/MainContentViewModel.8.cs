@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Prism.Mvvm;
 using Prism.Commands;
 
-using Thorlabs.Device.Plugin.Commands;
 using TL_DeviceSDKCS;
 
 namespace Thorlabs.Device.Plugin.ViewModel

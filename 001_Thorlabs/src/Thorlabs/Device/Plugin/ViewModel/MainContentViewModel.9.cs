@@ -10,21 +10,15 @@ using System.ComponentModel.Composition;
 
 using Prism.Commands;
 using Prism.Events;
-using Prism.Logging;
 using Prism.Mvvm;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using TL_DeviceSDKCS;
 
 using Thorlabs.PluginInterfaces;
-using Thorlabs.PluginInterfaces.Enums;
-using Thorlabs.PluginInterfaces.EventParameters;
-using Thorlabs.PluginInterfaces.LogHelper;
 
-using Thorlabs.Device.Plugin.EventMessage;
 using Thorlabs.Device.Plugin.Localization;
 using Thorlabs.Device.Plugin.View;
 using Thorlabs.Device.Plugin.Model;
-using Thorlabs.Device.Plugin.Service;
 
 namespace Thorlabs.Device.Plugin.ViewModel
 {

@@ -9,7 +9,7 @@ using System.Windows.Threading;
 using System.Threading;
 using TL_DeviceSDKCS;
 using Thorlabs.PluginInterfaces;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Thorlabs.Device.Shared;
 using Thorlabs.Device.Shared.Event;
 using Prism.Events;
@@ -518,7 +518,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         /// </summary>
         public void UnregisterDeviceChangeNotification() {
             if (device_change_notification_handler_id != 0) {
-                SC30_DevicePlugin.SC30_DevicePluginEntry._deviceManager.UnregisterDeviceChangeNotification(device_change_notification_handler_id);
+                Plugin.SC30_DevicePluginEntry._deviceManager.UnregisterDeviceChangeNotification(device_change_notification_handler_id);
                 // Runs after unregistering so any SDK error from that call is raised as an
                 // exception; in that case the id is not reset and a later call retries.
                 ErrorHandler.ThrowException(new System.Runtime.InteropServices.HandleRef(null, IntPtr.Zero), "");
