@@ -3,7 +3,7 @@ namespace Thorlabs.Device.Plugin.View {
     /// <summary>
     /// Interaction logic for MainContent.xaml
     /// </summary>
-    public class MainContent : global::System.Windows.Controls.UserControl, global::System.ComponentModel.INotifyPropertyChanged, global::System.Windows.Markup.IComponentConnector {
+    public partial class MainContent : global::System.Windows.Controls.UserControl, global::System.ComponentModel.INotifyPropertyChanged {
 
         private bool _isDarkTheme = false;
 
@@ -17,26 +17,6 @@ namespace Thorlabs.Device.Plugin.View {
                 handler(this, new global::System.ComponentModel.PropertyChangedEventArgs(propName));
             }
         }
-
-        internal MainContent MyUserControl;
-
-        internal global::System.Windows.Controls.ScrollViewer _scrollViewer_UserSettings;
-
-        internal Thorlabs.Device.Plugin.ClassesShared.ButtonHeaderGroupBox _deviceProfileGroupBox;
-
-        internal global::System.Windows.Controls.Expander _userSettingExpander;
-
-        internal global::System.Windows.Controls.ListBox _mode;
-
-        internal global::System.Windows.Controls.Border _statusListBorder;
-
-        internal global::System.Windows.Controls.ListView _statusList;
-
-        internal global::System.Windows.Controls.Primitives.Popup _statusListPopup;
-
-        internal global::System.Windows.Controls.TextBox _focus_point;
-
-        private bool _contentLoaded;
 
         /// <summary>
         /// MainContent
@@ -119,68 +99,6 @@ namespace Thorlabs.Device.Plugin.View {
                 viewModel.IsDarkTheme = _isDarkTheme;
             }
 
-        }
-
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            global::System.Uri resourceLocater = new global::System.Uri("/Thorlabs.SC30.Plugin;component/view/maincontent.xaml", global::System.UriKind.Relative);
-
-#line 1 "..\..\view\MainContent.xaml"
-            global::System.Windows.Application.LoadComponent(this, resourceLocater);
-
-#line default
-#line hidden
-        }
-
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Delegate _CreateDelegate(global::System.Type delegateType, string handler) {
-            return global::System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-        void global::System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-                this.MyUserControl = ((MainContent)(target));
-                return;
-            case 2:
-                this._scrollViewer_UserSettings = ((global::System.Windows.Controls.ScrollViewer)(target));
-                return;
-            case 3:
-                this._deviceProfileGroupBox = ((Thorlabs.Device.Plugin.ClassesShared.ButtonHeaderGroupBox)(target));
-                return;
-            case 4:
-                this._userSettingExpander = ((global::System.Windows.Controls.Expander)(target));
-                return;
-            case 5:
-                this._mode = ((global::System.Windows.Controls.ListBox)(target));
-                return;
-            case 6:
-                this._statusListBorder = ((global::System.Windows.Controls.Border)(target));
-                return;
-            case 7:
-                this._statusList = ((global::System.Windows.Controls.ListView)(target));
-                return;
-            case 8:
-                this._statusListPopup = ((global::System.Windows.Controls.Primitives.Popup)(target));
-                return;
-            case 9:
-                ((global::System.Windows.Controls.StackPanel)(target)).PreviewMouseLeftButtonDown += new global::System.Windows.Input.MouseButtonEventHandler(this.UserControl_PreviewMouseLeftButtonDown);
-                return;
-            case 10:
-                this._focus_point = ((global::System.Windows.Controls.TextBox)(target));
-                return;
-            }
-            this._contentLoaded = true;
         }
     }
 }
