@@ -114,9 +114,8 @@ namespace RalsaTo
                 _install_sdk = value;
                 OnPropertyChanged("Install_SDK");
 
-                // Only the SDK and control software flags are consulted here, so right after this
-                // setter MoreInstallations reflects just those two.
-                if (_install_sdk || _install_sc30_software)
+                // Any of the four flags ticked leaves the install on.
+                if (_install_sdk || _install_sc30_software || _install_xplatform_software || _install_Thorlabs_RS232_Driver)
                     MoreInstallations = true;
                 else
                     MoreInstallations = false;
@@ -221,8 +220,8 @@ namespace RalsaTo
                 _install_sc30_software = value;
                 OnPropertyChanged("Install_SC30_Software");
 
-                // Same two-flag rule as Install_SDK.
-                if (_install_sdk || _install_sc30_software)
+                // Same four-flag rule as Install_SDK.
+                if (_install_sdk || _install_sc30_software || _install_xplatform_software || _install_Thorlabs_RS232_Driver)
                     MoreInstallations = true;
                 else
                     MoreInstallations = false;
@@ -325,8 +324,8 @@ namespace RalsaTo
                 _install_xplatform_software = value;
                 OnPropertyChanged("Install_xPlatform_Software");
 
-                // Three flags are consulted here; the driver flag is left out.
-                if (_install_sdk || _install_sc30_software || _install_xplatform_software)
+                // Same four-flag rule as Install_SDK.
+                if (_install_sdk || _install_sc30_software || _install_xplatform_software || _install_Thorlabs_RS232_Driver)
                     MoreInstallations = true;
                 else
                     MoreInstallations = false;
@@ -429,7 +428,7 @@ namespace RalsaTo
                 _install_Thorlabs_RS232_Driver = value;
                 OnPropertyChanged("Install_Thorlabs_RS232_Driver");
 
-                // This is the only setter that considers all four flags.
+                // Same four-flag rule as Install_SDK.
                 if (_install_sdk || _install_sc30_software || _install_xplatform_software || _install_Thorlabs_RS232_Driver)
                     MoreInstallations = true;
                 else

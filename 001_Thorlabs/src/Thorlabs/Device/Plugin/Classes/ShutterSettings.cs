@@ -2290,13 +2290,18 @@ namespace Thorlabs.Device.Plugin.Classes
                         MinDutyCycle = IsShutterSelected ? Convert.ToSingle(ActiveShutterMinMaxList[(Convert.ToByte(Math.Round(_frequency)) * 2) + 4]) : 0;
                         MaxDutyCycle = IsShutterSelected ? Convert.ToSingle(ActiveShutterMinMaxList[(Convert.ToByte(Math.Round(_frequency)) * 2) + 5]) : 100;
 
-                        // Only the scale is changed here. The scaled min and max fields keep the
-                        // values computed at the last unit or minimum change until MinOpenTime or
-                        // Update_OpenTimeUnit recomputes them.
+                        // The scaled min and max follow the active mode's units, as
+                        // Update_OpenTimeUnit and Update_CloseTimeUnit compute them.
                         _opentime_scale = (_openTimeUnit == 0) ? (1.0f) : (0.001f);
+                        _minOpenTimeScaled = _minOpenTime * _opentime_scale;
+                        _minOpenTimeScaled = (_minOpenTimeScaled < 0.1f) ? 0.1f : _minOpenTimeScaled;
+                        _maxOpenTimeScaled = 1000000.0f * _opentime_scale;
                         OnPropertyChanged("MinOpenTimeScaled");
                         OnPropertyChanged("MaxOpenTimeScaled");
                         _closetime_scale = (_closeTimeUnit == 0) ? (1.0f) : (0.001f);
+                        _minCloseTimeScaled = _minCloseTime * _closetime_scale;
+                        _minCloseTimeScaled = (_minCloseTimeScaled < 0.1f) ? 0.1f : _minCloseTimeScaled;
+                        _maxCloseTimeScaled = 1000000.0f * _closetime_scale;
                         OnPropertyChanged("MinCloseTimeScaled");
                         OnPropertyChanged("MaxCloseTimeScaled");
                     }

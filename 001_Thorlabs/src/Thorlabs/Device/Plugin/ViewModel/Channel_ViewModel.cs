@@ -672,9 +672,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 OnPropertyChanged("SelectedShutter");                
                 if (isDeviceOpen)
                 {
-                    // This change flag has no channel suffix, unlike the "SelectedShutter"+index
-                    // flag cleared in initChannelViewModel.
-                    this.Main_VM._change_flags["SelectedShutter"] = true;
+                    this.Main_VM._change_flags[String.Concat("SelectedShutter", this.Channel_Index.ToString())] = true;
                     try
                     {
                         // The name is copied into a buffer of Size1 bytes with a NUL terminator. A

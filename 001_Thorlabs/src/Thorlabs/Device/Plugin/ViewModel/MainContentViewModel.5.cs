@@ -156,8 +156,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     {
                         if (!existed)
                         {
-                            ProfileOp3 = 1;
                             SetProfileNameForSaveOp(storeToDeviceWindow.ConfigurationName);
+                            ProfileOp3 = 1;
                         }
                         else
                             SetProfileName(storeToDeviceWindow.ConfigurationName, 3);
@@ -1064,7 +1064,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     // The notification is raised before the device write, so the UI updates even
                     // if the write fails.
-                    UpdateOnSystemPropertyChanged("EnableDisplayingParameters");
+                    UpdateOnDisplayPropertyChanged("EnableDisplayingParameters");
                     try
                     {
                         // The device stores this setting as a byte, 1 or 0.

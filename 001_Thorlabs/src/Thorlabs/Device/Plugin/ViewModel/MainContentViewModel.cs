@@ -96,7 +96,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private ObservableCollection<string> _timeUnitList = new ObservableCollection<string>();
         private string _syncSettingsButtonToolTip = String.Empty;
         private string _syncButtonToolTip = String.Empty;
-        private string _armButtonImagePath = "../Resources /Images/Lock.png";
+        private string _armButtonImagePath = "../Resources/Images/Lock.png";
         private string _armButtonText = String.Empty;
         private string _armButtonTooltip = String.Empty;
 
