@@ -38,9 +38,9 @@ namespace Thorlabs.Device.Plugin.ChildWindows
             this.WindowTitle = "SC30 " + serialNumber + " Store to " + profileIndex;
             this.OnPropertyChanged("WindowTitle");
 
-            // An empty slot reads "-----", which is not offered as a name.
+            // An empty slot reads "(Empty)", which is not offered as a name.
             string currentName = profileNames[(int)profileIndex - 1];
-            this.ConfigurationName = currentName == "-----" ? string.Empty : currentName;
+            this.ConfigurationName = currentName == "(Empty)" ? string.Empty : currentName;
         }
 
         #region Properties
@@ -77,14 +77,14 @@ namespace Thorlabs.Device.Plugin.ChildWindows
         private void OnOK(object sender, RoutedEventArgs e)
         {
             string name = ConfigurationName.Trim();
-            if (name.Length == 0 || name == "-----")
+            if (name.Length == 0 || name == "(Empty)")
             {
                 ErrorStatus = "Enter a profile name.";
                 return;
             }
             for (int i = 0; i < _profileNames.Count; i++)
             {
-                if (i != (int)_profileIndex - 1 && string.Equals(_profileNames[i], name, StringComparison.OrdinalIgnoreCase))
+                if (i != (int)_profileIndex - 1 && _profileNames[i] != "(Empty)" && string.Equals(_profileNames[i], name, StringComparison.OrdinalIgnoreCase))
                 {
                     ErrorStatus = "Profile " + (i + 1) + " already has this name.";
                     return;

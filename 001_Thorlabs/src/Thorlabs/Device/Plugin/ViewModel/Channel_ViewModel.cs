@@ -595,7 +595,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // here.
                 SetProperty<_ShutterControlMode>(ref this._activeMode, value, "ActiveMode");
                 Shutter_Settings.ActiveMode = _activeMode;
-                // The settings panel is hidden in Normal and External modes and shown in Internal
+                // The settings panel is hidden in Manual and External modes and shown in Internal
                 // and Triggered modes.
                 ShutterSettingsViewVisible = (ActiveMode == _ShutterControlMode.Manual || ActiveMode == _ShutterControlMode.External) ? false : true;
                 TriggerInfoVisible = (ActiveMode == _ShutterControlMode.Triggered) ? true : false;

@@ -367,6 +367,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 //update app.config
                 saveConfiguration(AppConfigFilePath, false, false);
+
+                this.ValidateUserSettings();
             }
             catch (Exception ex)
             {

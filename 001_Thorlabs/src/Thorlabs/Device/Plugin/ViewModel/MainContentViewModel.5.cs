@@ -547,9 +547,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             // that no empty directories are left behind.
                             if (FolderBrowserLauncher.ShowFolderBrowser(aFolderBrowserDialog, null) == System.Windows.Forms.DialogResult.OK)
                             {
-                                // Assigns the backing field directly, so the chosen folder becomes
-                                // the export location without going through the property setter.
+                                // The property has no setter, so the backing field is assigned
+                                // and the change raised for the App settings page.
                                 _exportConfigPath = aFolderBrowserDialog.SelectedPath;
+                                OnPropertyChanged("ExportConfigPath");
                                 // The file name includes the device's configuration version, so
                                 // exports from different versions do not overwrite each other.
                                 string filePath = ExportConfigPath + "\\SC30_Param_Cmd_Definition_" + _sc30_DeviceDataService._hDevice.ConfigurationVer + ".xml";
