@@ -95,10 +95,12 @@ public class WrapperTests
         var dev = OpenOnly("OPEN-1");
         Assert.True(dev.IsOpen);
         Assert.Equal(1, DeviceService.CloseDevice(dev));
+        Assert.False(dev.IsOpen);
         Assert.Equal(1, DeviceService.CloseDevice(dev));
 
-        // A closed device answers no reads: the value passed in stays.
-        Assert.Equal((byte)77, Get(dev, "active_mode", NoCh, (byte)77));
+        // A closed device answers no reads and takes no writes: each raises the device error.
+        Assert.Contains("not open", Assert.Throws<tlException>(() => Get(dev, "active_mode", NoCh, (byte)77)).Message());
+        Assert.Contains("not open", Assert.Throws<tlException>(() => Set(dev, "active_mode", NoCh, (byte)1)).Message());
     }
 
     [Fact]
@@ -124,6 +126,13 @@ public class WrapperTests
         object min = (byte)0, max = (byte)0;
         knob.GetParameterRange(NoCh, ref min, ref max, 1);
         Assert.Equal(new object[] { (byte)0, (byte)100 }, new[] { min, max });
+
+        // A signed byte keeps its sign, read back and as a range limit.
+        Set(dev, "num_commands", NoCh, (sbyte)-1);
+        Assert.Equal((sbyte)-1, Get(dev, "num_commands", NoCh, (sbyte)0));
+        object smin = (sbyte)0, smax = (sbyte)0;
+        new ParameterObj(dev, "num_commands").GetParameterRange(NoCh, ref smin, ref smax, 1);
+        Assert.Equal(new object[] { (sbyte)0, (sbyte)-1 }, new[] { smin, smax });
     }
 
     [Fact]

@@ -139,9 +139,9 @@ namespace TL_DeviceSDKCS
         }
         public static int CloseDevice(TL_Device hDev)
         {
-            // The device's open state is not changed here; IsOpen keeps whatever value OpenDevice
-            // set.
+            // A successful close clears the open state that OpenDevice set.
             Boolean retVal = Wrapper.CloseDevice(hDev.DeviceHandleRef);
+            if (retVal) hDev.IsOpen = false;
             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
             return (retVal == false ? -1 : 1);
         }
@@ -212,10 +212,9 @@ namespace TL_DeviceSDKCS
                             Wrapper.GetParameterValueFromDevice(hDev.DeviceHandleRef, hParam.ParamRef, channel_id, pValue, sizeof(SByte));
                             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                             Marshal.Copy(pValue, bufferValue, 0, bufferValue.Length);
-                            // The raw byte is stored back as a Byte, not an SByte, so the value's
-                            // type changes after a read. For example, the byte 0xFF reads as 255,
-                            // not -1.
-                            value = bufferValue[0];
+                            // The raw byte is stored back as an SByte, so the byte 0xFF reads as
+                            // -1.
+                            value = (SByte)bufferValue[0];
                             Marshal.FreeHGlobal(pValue);
                             break;
 
@@ -295,10 +294,10 @@ namespace TL_DeviceSDKCS
                 }
                 catch (Exception exp)
                 {
-                    // Every exception, including device errors from ThrowException, is caught and
-                    // discarded, so callers cannot tell a failed read from a successful one; value
-                    // just keeps its old content.
+                    // Every exception, including device errors from ThrowException, is passed on
+                    // to the caller; value keeps its old content.
                     var tempstr = exp.Message;
+                    throw;
                 }
             }
         }
@@ -437,9 +436,10 @@ namespace TL_DeviceSDKCS
                 }
                 catch (Exception exp)
                 {
-                    // As with reads, every exception is discarded here, so a failed write never
-                    // reaches the caller.
+                    // As with reads, every exception is passed on, so a failed write reaches the
+                    // caller.
                     var tempstr = exp.Message;
+                    throw;
                 }
             }
         }

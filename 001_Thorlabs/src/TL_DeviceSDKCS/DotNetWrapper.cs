@@ -72,7 +72,7 @@ namespace TL_DeviceSDKCS
                 // Reads the view of HKLM that matches the process bitness, so a 32-bit process is
                 // redirected to the WOW6432Node view.
                 var hklm = Microsoft.Win32.Registry.LocalMachine;
-                var key = hklm.OpenSubKey(@"Software\Thorlabs\TL_Devices");
+                using (var key = hklm.OpenSubKey(@"Software\Thorlabs\TL_Devices"))
                 if (key != null)
                 {
                     var value = key.GetValue(registryEntryName);

@@ -184,8 +184,8 @@ namespace TL_DeviceSDKCS
                             Wrapper.GetParameterRange(this.ParamRef, channel_id, min_buffer, max_buffer, 1);//now you have the returned bytes
                             System.Runtime.InteropServices.Marshal.Copy(min_buffer, bytes_min, 0, bytes_min.Length);
                             System.Runtime.InteropServices.Marshal.Copy(max_buffer, bytes_max, 0, bytes_max.Length);
-                            min = bytes_min[0];
-                            max = bytes_max[0];
+                            min = (SByte)bytes_min[0];
+                            max = (SByte)bytes_max[0];
                             System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
                             System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
@@ -284,7 +284,7 @@ namespace TL_DeviceSDKCS
                 catch (Exception ex)
                 {
                     string message = ex.Message;
-                    return;
+                    throw;
                 }
             }
         }

@@ -2144,6 +2144,7 @@ namespace Thorlabs.Device.Plugin.Classes
                 catch (Exception ex)
                 {
                     string exm = ex.Message;
+                    _associated_Channel_VM.Main_VM.ErrorHandle("Thorlabs.Device.Plugin.Classes.ShutterSettings; GetChannelParameters()", ex);
                 }
             }
             else if (active_mode == 3)
@@ -2188,6 +2189,7 @@ namespace Thorlabs.Device.Plugin.Classes
                 catch (Exception ex)
                 {
                     string exm = ex.Message;
+                    _associated_Channel_VM.Main_VM.ErrorHandle("Thorlabs.Device.Plugin.Classes.ShutterSettings; GetChannelParameters()", ex);
                 }
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 
 namespace Thorlabs.Device.Plugin.ClassesShared
@@ -14,6 +15,9 @@ namespace Thorlabs.Device.Plugin.ClassesShared
         public static readonly DependencyProperty AlwaysScrollToEndProperty =
             DependencyProperty.RegisterAttached("AlwaysScrollToEnd", typeof(Boolean), typeof(ListViewAttachedDP),
             new PropertyMetadata(false, AlwaysScrollToEndChanged));
+
+        // The handler subscribed for each ListView, so that turning the property off removes it.
+        private static readonly Dictionary<ListView, NotifyCollectionChangedEventHandler> _handlers = new Dictionary<ListView, NotifyCollectionChangedEventHandler>();
 
         public static Boolean GetAlwaysScrollToEnd(DependencyObject obj)
         {
@@ -45,11 +49,13 @@ namespace Thorlabs.Device.Plugin.ClassesShared
 
             if ((bool)e.NewValue)
             {
+                _handlers[lv] = notifyCollectionChangedEventHandler;
                 (listViewItems.SourceCollection as INotifyCollectionChanged).CollectionChanged += notifyCollectionChangedEventHandler;
             }
             else
             {
-                (listViewItems.SourceCollection as INotifyCollectionChanged).CollectionChanged -= notifyCollectionChangedEventHandler;
+                (listViewItems.SourceCollection as INotifyCollectionChanged).CollectionChanged -= _handlers[lv];
+                _handlers.Remove(lv);
             }
         }
     }

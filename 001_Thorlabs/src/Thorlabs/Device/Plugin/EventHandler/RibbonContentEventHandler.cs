@@ -101,19 +101,20 @@ namespace Thorlabs.Device.Plugin.EventHandler
             }
 
             // FileMode.Create truncates an existing file of the same name. If serializing then
-            // fails, the file is left truncated or partly written.
-            using (var fileStream = new FileStream(sfd.FileName, FileMode.Create))
+            // fails, the file is left truncated or partly written. A file that cannot be created
+            // counts as a failure too.
+            try
             {
-                try
+                using (var fileStream = new FileStream(sfd.FileName, FileMode.Create))
                 {
                     //以函数方式序列化(xml)
                     xmlSerializer.Serialize(fileStream, profile);
                 }
-                catch (Exception)
-                {
-                    //文件写权限不足
-                    return 1;
-                }
+            }
+            catch (Exception)
+            {
+                //文件写权限不足
+                return 1;
             }
 
             // The chosen folder is remembered only after a successful write.
@@ -211,9 +212,9 @@ namespace Thorlabs.Device.Plugin.EventHandler
         }
 
         /// <summary>
-        /// Only explicit ACL rules are checked, and they count for all identities, not just the
-        /// current user. The result is true when at least one Allow rule grants write and no Deny
-        /// rule does, since a Deny must override.
+        /// Only explicit ACL rules are checked, and only those for the current user or one of the
+        /// user's groups count. The result is true when at least one Allow rule grants write and no
+        /// Deny rule does, since a Deny must override.
         /// </summary>
         private bool HasWritePrivilege(string dirpath)
         {
@@ -233,12 +234,14 @@ namespace Thorlabs.Device.Plugin.EventHandler
 
             //获取该文件夹的授权列表
             var rules = acl.GetAccessRules(true, true, typeof(SecurityIdentifier));
+            var identity = WindowsIdentity.GetCurrent();
 
             // 匹配该文件夹的写权限
             foreach (FileSystemAccessRule rule in
                 rules
                     .Cast<FileSystemAccessRule>()
-                    .Where(rule => (rule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write))
+                    .Where(rule => (rule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write)
+                    .Where(rule => rule.IdentityReference.Equals(identity.User) || identity.Groups.Contains(rule.IdentityReference)))
             {
                 switch (rule.AccessControlType)
                 {

@@ -69,12 +69,12 @@ namespace Thorlabs.Device.Plugin.Plugin
         {
             FontFamily font = new FontFamily("Segoe UI");
             // Metadata for a type can be overridden only once, so the override is skipped when the
-            // default is already this font.
-            if (!TextElement.FontFamilyProperty.DefaultMetadata.DefaultValue.Equals(font))
+            // type's metadata already holds this font, as after a first Init.
+            if (!TextElement.FontFamilyProperty.GetMetadata(typeof(TextElement)).DefaultValue.Equals(font))
             {
                 TextElement.FontFamilyProperty.OverrideMetadata(typeof(TextElement), new FrameworkPropertyMetadata(font));
             }
-            if (!TextBlock.FontFamilyProperty.DefaultMetadata.DefaultValue.Equals(font))
+            if (!TextBlock.FontFamilyProperty.GetMetadata(typeof(TextBlock)).DefaultValue.Equals(font))
             {
                 TextBlock.FontFamilyProperty.OverrideMetadata(typeof(TextBlock), new FrameworkPropertyMetadata(font));
             }

@@ -152,6 +152,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // run on the UI thread.
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
+                            // A status still queued when the device was closed is dropped, as
+                            // the device no longer takes the writes below.
+                            if (!_sc30_DeviceDataService._hDevice.IsOpen)
+                            {
+                                return;
+                            }
                             // An all-zero status means nothing changed on the device. It is
                             // ignored unless a profile reload is pending. Polling is not paused in
                             // that case, so this return leaves the device untouched.
@@ -237,11 +243,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 }
                                                 catch (Exception e)
                                                 {
-                                                    // If any step of the reload fails, it is only
-                                                    // logged. The progress view is still closed and
-                                                    // ReloadProfile is still cleared below, so this
-                                                    // failure does not cause a retry.
+                                                    // If any step of the reload fails, it is logged
+                                                    // and passed to the catch below, which sets
+                                                    // ReloadProfile so the next poll retries it.
                                                     ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; register_Notification_callback", e);
+                                                    throw;
                                                 }
                                                 UpdatingProfile = false;
                                                 UpdateProfileView = null;
@@ -254,9 +260,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         }
                                         catch (Exception e)
                                         {
-                                            // Failures outside the reload steps, such as building
-                                            // the progress view, set ReloadProfile. The next poll
-                                            // then retries even if its status is all zeros.
+                                            // Failures of the reload steps, or outside them such as
+                                            // building the progress view, set ReloadProfile. The
+                                            // next poll then retries even if its status is all zeros.
                                             ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; register_notification_callback", e);
                                             UpdatingProfile = false;
                                             UpdateProfileView = null;

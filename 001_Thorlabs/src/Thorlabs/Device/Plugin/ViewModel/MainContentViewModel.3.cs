@@ -224,11 +224,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             if (string.IsNullOrEmpty(AppConfigFilePath))
                 return;
 
-            // The old file is deleted first, so if serialisation fails below, the previous presets
-            // are already gone.
-            File.Delete(AppConfigFilePath);
             XmlSerializer serializer = new XmlSerializer(typeof(SC30_Configuration));
-            TextWriter textWriter = new StreamWriter(AppConfigFilePath);
             SC30_Configuration configInfo = new SC30_Configuration();
 
             // With bCreate false, SC30_Config must already be loaded, or this line throws.
@@ -329,6 +325,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 configInfo.UserSettings.Add(userSetting);
             }
 
+            // The old file is deleted only once the new presets are assembled, so a failure above
+            // leaves the previous presets in place.
+            File.Delete(AppConfigFilePath);
+            TextWriter textWriter = new StreamWriter(AppConfigFilePath);
             serializer.Serialize(textWriter, configInfo);
             textWriter.Close();
 

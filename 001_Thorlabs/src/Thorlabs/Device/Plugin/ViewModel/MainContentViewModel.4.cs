@@ -445,13 +445,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     for(int ch = 1; ch <= 2; ch++)
                     {
                         var usetShutterSettings = userSetting.Model.Shutter_Settings_List[ch - 1];
-                        // A null entry is replaced, but the new object is appended instead of
-                        // being stored at index ch - 1. The indexer call above throws if the list
-                        // is shorter than two.
+                        // A null entry is replaced by a new object stored at index ch - 1. The
+                        // indexer call above throws if the list is shorter than two.
                         if(usetShutterSettings == null)
                         {
                             usetShutterSettings = new Classes.ShutterSettings((Model.SC30_DeviceDataService)null);
-                            userSetting.Model.Shutter_Settings_List.Add(usetShutterSettings);
+                            userSetting.Model.Shutter_Settings_List[ch - 1] = usetShutterSettings;
                         }
                         //set dp
                         usetShutterSettings.DecimalPlace    = this.Decimal_Place;

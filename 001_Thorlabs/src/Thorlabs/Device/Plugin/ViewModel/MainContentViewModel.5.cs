@@ -187,9 +187,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     int num = 0;
                     string profileName = string.Empty;
                     // Polls the device until the stored name reads back matching what the user
-                    // entered. Only a mismatch counts toward the limit of 20, and each pass waits
-                    // 20 ms, so a device that never matches is given roughly 20 × 20 ms = 400 ms
-                    // plus read time.
+                    // entered. A mismatch or a failed read counts toward the limit of 20, and each
+                    // pass waits 20 ms, so a device that never matches is given roughly
+                    // 20 × 20 ms = 400 ms plus read time.
                     while (!result && num < 20)
                     {
                         try
@@ -220,6 +220,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         catch (Exception ex)
                         {
                             ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; ClearProfile", ex);
+                            ++num;
                         }
                     }
                     // The slot shows the name read back from the device, not the name typed in the

@@ -553,10 +553,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private void SetProfileName(string profile_name, byte profile_idx)
         {
             bool is_set_succeeded = false;
+            int num = 0;
 
             // The write is repeated until the name read back from the slot matches the requested
-            // one. An exception inside the attempt is reported and the attempt is repeated.
-            while (!is_set_succeeded)
+            // one, at most 20 times. An exception inside the attempt is reported and the attempt
+            // is repeated.
+            while (!is_set_succeeded && num++ < 20)
             {
                 try
                 {
@@ -601,7 +603,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
             }
             // The view model is updated only after the device confirms the name, so the list never
             // shows a name the device does not hold.
-            _deviceProfileVMs[profile_idx - 1].Profile_Name = profile_name;
+            if (is_set_succeeded)
+                _deviceProfileVMs[profile_idx - 1].Profile_Name = profile_name;
         }
 
         private void SetProfileNameForSaveOp(string profile_name)
@@ -766,15 +769,16 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     // The value given is the slot number from 1 to 5. It is used both as the clear
                     // command's value and as the channel for reading the name back.
                     bool is_successed = false;
+                    int num = 0;
                     _change_flags["ProfileOp"] = true;
                     byte profile_idx = value;
                     object obj_val = profile_idx;
                     // The clear is sent once. The loop below only polls the slot name until the
-                    // device reports it as unused.
+                    // device reports it as unused, at most 20 times.
                     DeviceService.SetParameterValueToDevice(_sc30_DeviceDataService._hDevice, _hClearProfile, _TLDeviceChannel.NO_CHANNEL, ref obj_val);
                     wait(20);
 
-                    while (!is_successed)
+                    while (!is_successed && num++ < 20)
                     {
                         try
                         {
@@ -797,7 +801,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             profile_name = profile_name.Split('\0')[0];
 
                             // The clear counts as done only when the slot reads "-----". Any other
-                            // name keeps the loop polling every 20 ms.
+                            // name keeps the loop polling every 20 ms, up to the limit.
                             is_successed = profile_name.Equals("-----") ? true : false;
 
                             if (is_successed)
@@ -819,7 +823,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         }
                         catch (Exception ex)
                         {
-                            // A read failure is reported and polling continues.
+                            // A read failure is reported and polling continues, up to the limit.
                             ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; ClearProfile", ex);
                         }
                     }

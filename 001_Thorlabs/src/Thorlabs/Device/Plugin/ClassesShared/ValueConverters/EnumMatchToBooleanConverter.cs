@@ -51,12 +51,12 @@ namespace Thorlabs.Device.Plugin.ClassesShared.ValueConverters
             if (value == null || parameter == null)
                 return null;
 
-            // Only true writes back, parsing the parameter as the target enum; false leaves the
-            // source unchanged.
-            bool useValue = (bool)value;
+            // Only a match (true, or false with Invert) writes back, parsing the parameter's first
+            // name as the target enum; otherwise the source is left unchanged.
+            bool useValue = Invert ? !(bool)value : (bool)value;
             string targetValue = parameter.ToString();
             if (useValue)
-                return Enum.Parse(targetType, targetValue);
+                return Enum.Parse(targetType, targetValue.Split('|')[0]);
 
             return System.Windows.Data.Binding.DoNothing;
         }
