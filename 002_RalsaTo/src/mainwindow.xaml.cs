@@ -719,7 +719,7 @@ namespace RalsaTo
             }
             if (Thorlabs_RS232_Driver_Status == _Software_Status.installed_different_version)
             {
-                if (existing_driver_version.Major > new_driver_version.Major || (existing_driver_version.Major == new_driver_version.Major && existing_driver_version.Minor > new_driver_version.Minor))
+                if (existing_driver_version > new_driver_version)
                     Thorlabs_RS232_Driver_Status = _Software_Status.install_not_allowed; // Prevent to install an older driver.
                 else
                 {
@@ -1275,7 +1275,9 @@ namespace RalsaTo
                 catch (Exception)
                 {
                     // The exception is caught inside the Task.Run body, so the await completes
-                    // normally and the remaining components are still processed.
+                    // normally and the remaining components are still processed. The status text
+                    // is taken down, as the setup did not run.
+                    Application.Current.Dispatcher.Invoke(new Action(() => SDK_Acting = false));
                     return;
                 }
             });
@@ -1331,6 +1333,7 @@ namespace RalsaTo
             }
             catch (Exception)
             {
+                Application.Current.Dispatcher.Invoke(new Action(() => SC30_Software_Acting = false));
             }
         }
         private async Task install_xPlatform_Software_Async()
@@ -1382,6 +1385,7 @@ namespace RalsaTo
             }
             catch (Exception)
             {
+                Application.Current.Dispatcher.Invoke(new Action(() => xPlatform_Software_Acting = false));
             }
         }
         private async Task install_Thorlabs_RS232_Driver_Async()
@@ -1433,6 +1437,7 @@ namespace RalsaTo
             }
             catch (Exception)
             {
+                Application.Current.Dispatcher.Invoke(new Action(() => Thorlabs_RS232_Driver_Acting = false));
             }
         }
         #endregion
