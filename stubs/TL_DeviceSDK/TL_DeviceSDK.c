@@ -903,11 +903,15 @@ void ExportConfigurationToFile(void *hDev, const char *fileName)
     pthread_mutex_lock(&mx);
     Device *d = as_device(hDev);
     FILE *f = d && fileName ? fopen(fileName, "w") : NULL;
-    if (f) {   /* the wrapper checks no error here, so a failure leaves none pending */
+    if (f) {
         locale_t old = uselocale(c_locale);
         export_xml(d, f);
         uselocale(old);
         fclose(f);
+    } else if (d) {   /* the wrapper checks the device for this error */
+        char err[ERR_LEN];
+        fail(err, "cannot write the export file %s", fileName ? fileName : "(none)");
+        set_error(&d->h, err);
     }
     pthread_mutex_unlock(&mx);
 }

@@ -148,8 +148,9 @@ namespace TL_DeviceSDKCS
 
         public static void ExportConfigurationToFile(TL_Device hDev, string fileName)
         {
-            // Errors from the export are not checked, so a failed export does not throw here.
+            // A failed export throws the device error here.
             Wrapper.ExportConfigurationToFile(hDev.DeviceHandleRef, fileName);
+            ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
         }
 
         #endregion
@@ -197,12 +198,10 @@ namespace TL_DeviceSDKCS
                             // have the same width as the boxed type or the data will be cut short
                             // or misread.
                             Wrapper.GetParameterValueFromDevice(hDev.DeviceHandleRef, hParam.ParamRef, channel_id, pValue, sizeof(Byte));
-                            // If this throws, FreeHGlobal below is skipped and the buffer is not
-                            // released.
+                            // If this throws, the finally below still releases the buffer.
                             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                             Marshal.Copy(pValue, bufferValue, 0, bufferValue.Length);
                             value = bufferValue[0];
-                            Marshal.FreeHGlobal(pValue);
                             break;
 
                         case TypeCode.SByte:
@@ -215,7 +214,6 @@ namespace TL_DeviceSDKCS
                             // The raw byte is stored back as an SByte, so the byte 0xFF reads as
                             // -1.
                             value = (SByte)bufferValue[0];
-                            Marshal.FreeHGlobal(pValue);
                             break;
 
                         case TypeCode.UInt16:
@@ -229,7 +227,6 @@ namespace TL_DeviceSDKCS
                             // x86/x64, so the bytes are read in the same order the native side
                             // wrote them.
                             value = BitConverter.ToUInt16(bufferValue, 0);
-                            Marshal.FreeHGlobal(pValue);
                             break;
 
                         case TypeCode.Int16:
@@ -240,7 +237,6 @@ namespace TL_DeviceSDKCS
                             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                             Marshal.Copy(pValue, bufferValue, 0, bufferValue.Length);
                             value = BitConverter.ToInt16(bufferValue, 0);
-                            Marshal.FreeHGlobal(pValue);
                             break;
 
                         case TypeCode.UInt32:
@@ -251,7 +247,6 @@ namespace TL_DeviceSDKCS
                             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                             Marshal.Copy(pValue, bufferValue, 0, bufferValue.Length);
                             value = BitConverter.ToUInt32(bufferValue, 0);
-                            Marshal.FreeHGlobal(pValue);
                             break;
 
                         case TypeCode.Int32:
@@ -262,7 +257,6 @@ namespace TL_DeviceSDKCS
                             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                             Marshal.Copy(pValue, bufferValue, 0, bufferValue.Length);
                             value = BitConverter.ToInt32(bufferValue, 0);
-                            Marshal.FreeHGlobal(pValue);
                             break;
 
                         case TypeCode.Single:
@@ -273,7 +267,6 @@ namespace TL_DeviceSDKCS
                             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                             Marshal.Copy(pValue, bufferValue, 0, bufferValue.Length);
                             value = BitConverter.ToSingle(bufferValue, 0);
-                            Marshal.FreeHGlobal(pValue);
                             break;
 
                         case TypeCode.Double:
@@ -284,7 +277,6 @@ namespace TL_DeviceSDKCS
                             ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                             Marshal.Copy(pValue, bufferValue, 0, bufferValue.Length);
                             value = BitConverter.ToDouble(bufferValue, 0);
-                            Marshal.FreeHGlobal(pValue);
                             break;
                     }
 
@@ -298,6 +290,10 @@ namespace TL_DeviceSDKCS
                     // to the caller; value keeps its old content.
                     var tempstr = exp.Message;
                     throw;
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(pValue);
                 }
             }
         }
@@ -516,9 +512,10 @@ namespace TL_DeviceSDKCS
             var txData = new StringBuilder(DotNetWrapper.StringLength);
 
             txData.Append(ComPortCommand);
-            // No error check is made and rxDataLength is ignored; the reply is taken up to its
-            // first null character.
+            // A failed write throws the device error; rxDataLength is ignored and the reply is
+            // taken up to its first null character.
             Wrapper.WriteComPort(hDev.DeviceHandleRef, txData, rxData, ref rxDataLength);
+            ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
 
             return rxData.ToString();
         }

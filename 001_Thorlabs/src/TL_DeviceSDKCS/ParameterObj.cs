@@ -170,10 +170,6 @@ namespace TL_DeviceSDKCS
                             System.Runtime.InteropServices.Marshal.Copy(max_buffer, bytes_max, 0, bytes_max.Length);
                             min = bytes_min[0];
                             max = bytes_max[0];
-                            // The buffers are freed only after Marshal.Copy has read them into
-                            // managed arrays.
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
 
                         case TypeCode.SByte:
@@ -186,8 +182,6 @@ namespace TL_DeviceSDKCS
                             System.Runtime.InteropServices.Marshal.Copy(max_buffer, bytes_max, 0, bytes_max.Length);
                             min = (SByte)bytes_min[0];
                             max = (SByte)bytes_max[0];
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
 
                         case TypeCode.UInt16:
@@ -202,8 +196,6 @@ namespace TL_DeviceSDKCS
                             // For example, bytes 0x34 0x12 give 0x1234 (4660).
                             min = BitConverter.ToUInt16(bytes_min, 0);
                             max = BitConverter.ToUInt16(bytes_max, 0);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
 
                         case TypeCode.Int16:
@@ -216,8 +208,6 @@ namespace TL_DeviceSDKCS
                             System.Runtime.InteropServices.Marshal.Copy(max_buffer, bytes_max, 0, bytes_max.Length);
                             min = BitConverter.ToInt16(bytes_min, 0);
                             max = BitConverter.ToInt16(bytes_max, 0);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
 
                         case TypeCode.UInt32:
@@ -232,8 +222,6 @@ namespace TL_DeviceSDKCS
                             System.Runtime.InteropServices.Marshal.Copy(max_buffer, bytes_max, 0, bytes_max.Length);
                             min = BitConverter.ToUInt32(bytes_min, 0);
                             max = BitConverter.ToUInt32(bytes_max, 0);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
 
                         case TypeCode.Int32:
@@ -246,8 +234,6 @@ namespace TL_DeviceSDKCS
                             System.Runtime.InteropServices.Marshal.Copy(max_buffer, bytes_max, 0, bytes_max.Length);
                             min = BitConverter.ToInt32(bytes_min, 0);
                             max = BitConverter.ToInt32(bytes_max, 0);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
 
                         case TypeCode.Single:
@@ -262,8 +248,6 @@ namespace TL_DeviceSDKCS
                             // converted from an integer value.
                             min = BitConverter.ToSingle(bytes_min, 0);
                             max = BitConverter.ToSingle(bytes_max, 0);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
 
                         case TypeCode.Double:
@@ -276,8 +260,6 @@ namespace TL_DeviceSDKCS
                             System.Runtime.InteropServices.Marshal.Copy(max_buffer, bytes_max, 0, bytes_max.Length);
                             min = BitConverter.ToDouble(bytes_min, 0);
                             max = BitConverter.ToDouble(bytes_max, 0);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                             break;
                     }
                 }
@@ -285,6 +267,13 @@ namespace TL_DeviceSDKCS
                 {
                     string message = ex.Message;
                     throw;
+                }
+                finally
+                {
+                    // The buffers are freed only after Marshal.Copy has read them into managed
+                    // arrays, and also when a step before that throws.
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(min_buffer);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(max_buffer);
                 }
             }
         }

@@ -398,8 +398,8 @@ namespace Thorlabs.Device.Plugin.Classes
 
                 _openTimeUnit = value;
                 // Raises the guard that makes the OpenTime setter ignore values until
-                // Update_OpenTimeUnit has run for the new unit. If the device is closed, the mode
-                // setter never reaches Update_OpenTimeUnit, so the guard stays raised.
+                // Update_OpenTimeUnit has run for the new unit. It is lowered at the end as well,
+                // for when the mode setter does not reach Update_OpenTimeUnit (device closed).
                 _uom_change_boundary_check = true;
                 if (ActiveMode == _ShutterControlMode.Internal)
                 {
@@ -409,6 +409,7 @@ namespace Thorlabs.Device.Plugin.Classes
                 {
                     TriggeredModeOpenTimeUnit = value;
                 }
+                _uom_change_boundary_check = false;
             }
         }
 
@@ -486,7 +487,8 @@ namespace Thorlabs.Device.Plugin.Classes
 
                 _closeTimeUnit = value;
                 // Raises the guard that makes the CloseTime setter ignore values until
-                // Update_CloseTimeUnit clears it after the new unit has been applied.
+                // Update_CloseTimeUnit clears it after the new unit has been applied, or until the
+                // end of this setter when it does not.
                 _uom_change_boundary_check = true;
                 if (ActiveMode == _ShutterControlMode.Internal)
                 {
@@ -496,6 +498,7 @@ namespace Thorlabs.Device.Plugin.Classes
                 {
                     TriggeredModeCloseTimeUnit = value;
                 }
+                _uom_change_boundary_check = false;
             }
         }
 

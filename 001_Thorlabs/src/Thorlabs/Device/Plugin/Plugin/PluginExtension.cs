@@ -47,8 +47,8 @@ namespace Thorlabs.Device.Plugin.Plugin
             {
                 // Reads the 32-bit registry view; if the key or folder is missing,
                 // InstallDirectory is left unchanged.
-                RegistryKey localmachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                var thorkey = localmachine.OpenSubKey(@"Software\Thorlabs\" + ThorlabsProduct.ProductName);
+                using (RegistryKey localmachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (var thorkey = localmachine.OpenSubKey(@"Software\Thorlabs\" + ThorlabsProduct.ProductName))
                 if (thorkey != null)
                 {
                     string strInstallDir = Convert.ToString(thorkey.GetValue("AppPath"));

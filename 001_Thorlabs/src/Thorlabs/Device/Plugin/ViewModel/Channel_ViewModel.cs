@@ -248,14 +248,20 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             byte[] b = new byte[this._hTypeShutterConnected.Size1];
             IntPtr iptr = Marshal.AllocHGlobal(b.Length);
-            DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hTypeShutterConnected, (_TLDeviceChannel)this.Channel_Index, iptr);
-            Marshal.Copy(iptr, b, 0, b.Length);
+            try
+            {
+                DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hTypeShutterConnected, (_TLDeviceChannel)this.Channel_Index, iptr);
+                Marshal.Copy(iptr, b, 0, b.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(iptr);
+            }
             string str = Encoding.UTF8.GetString(b, 0, b.Length);
             // Only the text before the first NUL byte is used, because the native buffer is fixed
             // at Size1 bytes and the bytes after the terminator are padding. Example: "1,0\0\0\0"
             // becomes "1,0".
             str = str.Split(new char[] {'\0'}, 2)[0];
-            Marshal.FreeHGlobal(iptr);
             // The device string holds two flags, "blade,diaphragm". Index 0 is the blade flag and
             // index 1 is the diaphragm flag. A reply without a comma has no index 1, so reading it
             // throws IndexOutOfRangeException.
@@ -330,11 +336,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             byte[] b = new byte[this._hSelectedShutter.Size1];
             IntPtr iptr = Marshal.AllocHGlobal(b.Length);
-            DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hSelectedShutter, (_TLDeviceChannel)this.Channel_Index, iptr);
-            Marshal.Copy(iptr, b, 0, b.Length);
+            try
+            {
+                DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hSelectedShutter, (_TLDeviceChannel)this.Channel_Index, iptr);
+                Marshal.Copy(iptr, b, 0, b.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(iptr);
+            }
             _assignedShutter = Encoding.UTF8.GetString(b, 0, b.Length);
             _assignedShutter = _assignedShutter.Split(new char[] { '\0' }, 2)[0];
-            Marshal.FreeHGlobal(iptr);
         }
 
         public void Validate_AssignedShutter()
@@ -365,8 +377,15 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             byte[] b = new byte[this._hActiveShutterMinMax.Size1];
             IntPtr iptr = Marshal.AllocHGlobal(b.Length);
-            DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hActiveShutterMinMax, (_TLDeviceChannel)this.Channel_Index, iptr);
-            Marshal.Copy(iptr, b, 0, b.Length);
+            try
+            {
+                DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hActiveShutterMinMax, (_TLDeviceChannel)this.Channel_Index, iptr);
+                Marshal.Copy(iptr, b, 0, b.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(iptr);
+            }
             string text = Encoding.UTF8.GetString(b, 0, b.Length);
             // If there is no NUL, IndexOf returns -1 and Math.Max clamps the length to 0. The
             // result is then an empty string, not the whole buffer. Splitting an empty string
@@ -376,7 +395,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // The comma-separated values are passed through unparsed, so ShutterSettings
             // interprets their order and meaning.
             this.Shutter_Settings.ActiveShutterMinMaxList  = (from x in text.Split(new char[] { ',' }) select x).ToList<string>();
-            Marshal.FreeHGlobal(iptr);
         }
 
         public void Get_SelectedShutterInfo()
@@ -387,17 +405,21 @@ namespace Thorlabs.Device.Plugin.ViewModel
             }
             byte[] b = new byte[this._hActiveShutterInfo.Size1];
             IntPtr iptr = Marshal.AllocHGlobal(b.Length);
-            DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hActiveShutterInfo, (_TLDeviceChannel)this.Channel_Index, iptr);
-            Marshal.Copy(iptr, b, 0, b.Length);
+            try
+            {
+                DeviceService.GetArrayDataFromDevice(this._deviceDataService._hDevice, this._hActiveShutterInfo, (_TLDeviceChannel)this.Channel_Index, iptr);
+                Marshal.Copy(iptr, b, 0, b.Length);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(iptr);
+            }
             string tx = Encoding.UTF8.GetString(b, 0, b.Length);
             try
             {
                 // The reply is expected as three CR-separated "label: value" lines: name, type
                 // byte and max frequency. Only the text after the first ':' on each line is used.
                 tx = tx.Split(new char[] {'\0'}, 2)[0];
-                // The native buffer is freed inside the try after copying. If Split throws before
-                // this line, the buffer is not released.
-                Marshal.FreeHGlobal(iptr);
                 string NameString = tx.Split(new char[] { '\r' }, 3)[0].Split(new char[] { ':' }, 2)[1].Trim();
                 byte ShutterTypeByte = Convert.ToByte(tx.Split(new char[] { '\r' }, 3)[1].Split(new char[] { ':' }, 2)[1].Trim());
                 // Type 0 marks a blade shutter and type 1 a diaphragm shutter. Any other value
@@ -411,6 +433,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             catch (Exception e)
             {
                 string msg = e.Message;
+                Main_VM.ErrorHandle("Thorlabs.Device.Plugin.ViewModel.Channel_ViewModel; Get_SelectedShutterInfo()", e);
             }            
         }
 
@@ -689,9 +712,15 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // is already zero from the array allocation.
                         _shutter_set[j] = 0;
                         IntPtr iptr = Marshal.AllocHGlobal(_shutter_set.Length);
-                        Marshal.Copy(_shutter_set, 0, iptr, _shutter_set.Length);
-                        DeviceService.SetArrayDataToDevice(this._deviceDataService._hDevice, this._hSelectedShutter, (_TLDeviceChannel)this.Channel_Index, iptr);
-                        Marshal.FreeHGlobal(iptr);
+                        try
+                        {
+                            Marshal.Copy(_shutter_set, 0, iptr, _shutter_set.Length);
+                            DeviceService.SetArrayDataToDevice(this._deviceDataService._hDevice, this._hSelectedShutter, (_TLDeviceChannel)this.Channel_Index, iptr);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(iptr);
+                        }
                     }
                     catch (Exception excp)
                     {

@@ -33,24 +33,32 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             if (IsDeviceOperable)
             {
-                // Writing 0 to the start-polling parameter stops the unit's polling. Connect
-                // writes 1 to the same parameter once initialisation is finished.
-                byteValue = 0x00;
-                object obj = byteValue;
-                DeviceService.SetParameterValueToDevice(
-                                _sc30_DeviceDataService._hDevice,
-                                this._hStartPolling,
-                                _TLDeviceChannel.NO_CHANNEL,
-                                ref obj);
-                UnregisterDeviceChangeNotification();
-                if (_sc30_DeviceDataService._comm_port_polling_event_handler_id != 0)
+                try
                 {
-                    DeviceService.UnSubscribeToCommPortEvent(_sc30_DeviceDataService._hDevice,
-                                                             _sc30_DeviceDataService._comm_port_polling_event_handler_id);
-                    // Raises if the unsubscribe left an error on the device handle, so the handler
-                    // id stays non-zero and is not cleared in that case.
-                    ErrorHandler.ThrowException(_sc30_DeviceDataService._hDevice.DeviceHandleRef, string.Empty);
-                    _sc30_DeviceDataService._comm_port_polling_event_handler_id = 0;
+                    // Writing 0 to the start-polling parameter stops the unit's polling. Connect
+                    // writes 1 to the same parameter once initialisation is finished.
+                    byteValue = 0x00;
+                    object obj = byteValue;
+                    DeviceService.SetParameterValueToDevice(
+                                    _sc30_DeviceDataService._hDevice,
+                                    this._hStartPolling,
+                                    _TLDeviceChannel.NO_CHANNEL,
+                                    ref obj);
+                    UnregisterDeviceChangeNotification();
+                    if (_sc30_DeviceDataService._comm_port_polling_event_handler_id != 0)
+                    {
+                        DeviceService.UnSubscribeToCommPortEvent(_sc30_DeviceDataService._hDevice,
+                                                                 _sc30_DeviceDataService._comm_port_polling_event_handler_id);
+                        // Raises if the unsubscribe left an error on the device handle, so the
+                        // handler id stays non-zero and is not cleared in that case.
+                        ErrorHandler.ThrowException(_sc30_DeviceDataService._hDevice.DeviceHandleRef, string.Empty);
+                        _sc30_DeviceDataService._comm_port_polling_event_handler_id = 0;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A failure here is reported and the rest of the shutdown still runs.
+                    ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; Close()", ex);
                 }
             }
             else

@@ -200,10 +200,16 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             {
                                 buffer[i] = 0;
                             }
-                            DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)deviceProfile_VM.ProfileIndex, unmanagedPointer);
+                            try
+                            {
+                                DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)deviceProfile_VM.ProfileIndex, unmanagedPointer);
 
-                            Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
-                            Marshal.FreeHGlobal(unmanagedPointer);
+                                Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
+                            }
+                            finally
+                            {
+                                Marshal.FreeHGlobal(unmanagedPointer);
+                            }
                             string str = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                             // The device returns a fixed-size, NUL-padded buffer. Only the text
                             // before the first NUL is the name. Splitting with a count of 2 keeps
@@ -818,12 +824,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // full fixed length and then cut at the first NUL.
                         byte[] buffer = new byte[_hSerialNumber.Size1];
                         IntPtr unmanagedPointer = Marshal.AllocHGlobal(buffer.Length);
-                        DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hSerialNumber, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
-                        Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
+                        try
+                        {
+                            DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hSerialNumber, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
+                            Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(unmanagedPointer);
+                        }
 
                         str = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                         serialNumber = str.Split(new char[] { '\0' }, 2)[0];
-                        Marshal.FreeHGlobal(unmanagedPointer);
 
                         OnPropertyChanged("SerialNumber");
                     }
@@ -835,8 +847,15 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     {
                         byte[] buffer = new byte[_hFirmwareVer.Size1];
                         IntPtr unmanagedPointer = Marshal.AllocHGlobal(buffer.Length);
-                        DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hFirmwareVer, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
-                        Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
+                        try
+                        {
+                            DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hFirmwareVer, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
+                            Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(unmanagedPointer);
+                        }
 
                         string str2 = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                         // The firmware string holds two parts separated by ':', each ending in a
@@ -859,7 +878,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         displayFirmVer = displayFirmVer.Substring(vIndex + 1);
                         _displayVersion = displayFirmVer.TrimEnd(new char[] { '\0' });
 
-                        Marshal.FreeHGlobal(unmanagedPointer);
 
                         OnPropertyChanged("FirmwareVersion");
                         OnPropertyChanged("DisplayVersion");
@@ -871,12 +889,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     {
                         byte[] buffer = new byte[_hFriendlyName.Size1];
                         IntPtr unmanagedPointer = Marshal.AllocHGlobal(buffer.Length);
-                        DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
-                        Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
+                        try
+                        {
+                            DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
+                            Marshal.Copy(unmanagedPointer, buffer, 0, buffer.Length);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(unmanagedPointer);
+                        }
 
                         str = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                         string aFriendlyName = str.Split(new char[] { '\0' }, 2)[0];
-                        Marshal.FreeHGlobal(unmanagedPointer);
 
                         _friendlyName = aFriendlyName;
                         OnPropertyChanged("FriendlyName");
@@ -928,10 +952,16 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         buffer[i] = (byte)'\0';
 
                         IntPtr unmanagedPointer = Marshal.AllocHGlobal(buffer.Length);
-                        Marshal.Copy(buffer, 0, unmanagedPointer, buffer.Length);
+                        try
+                        {
+                            Marshal.Copy(buffer, 0, unmanagedPointer, buffer.Length);
 
-                        DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
-                        Marshal.FreeHGlobal(unmanagedPointer);
+                            DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, unmanagedPointer);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(unmanagedPointer);
+                        }
                     }
                     catch (Exception ex)
                     {

@@ -484,9 +484,16 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 byte[] data = new byte[_hActiveProfile.Size1];
                 IntPtr p = Marshal.AllocHGlobal(data.Length);
 
-                DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hActiveProfile, _TLDeviceChannel.NO_CHANNEL, p);
+                try
+                {
+                    DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hActiveProfile, _TLDeviceChannel.NO_CHANNEL, p);
 
-                Marshal.Copy(p, data, 0, data.Length);
+                    Marshal.Copy(p, data, 0, data.Length);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(p);
+                }
                 try
                 {
                     string data_str = System.Text.Encoding.UTF8.GetString(data, 0, data.Length);
@@ -498,7 +505,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     // index 3 and name "Bench A".
                     byte index = Convert.ToByte(data_str.Split(new Char[] { ',' }, 2)[0]);
                     string profile_name = data_str.Split(new Char[] { ',' }, 2)[1].Trim();
-                    Marshal.FreeHGlobal(p);
 
                     // Clear the flag on the previously active slot before switching, so at most
                     // one slot is marked active. Slot numbers are 1 to 5 and list positions are
@@ -519,8 +525,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 catch (Exception ex)
                 {
                     // A parse failure leaves the previous active index, name and marking as they
-                    // were.
+                    // were, and is reported.
                     string err_str = ex.ToString();
+                    ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; Get_ActiveProfile()", ex);
                 }
             }
         }
@@ -532,14 +539,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             // With index 0 nothing is read, and the zeroed buffer gives the text before its first
             // zero byte.
-            if (profile_idx != 0)
+            try
             {
-                DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, p);
+                if (profile_idx != 0)
+                {
+                    DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, p);
 
-                Marshal.Copy(p, data, 0, data.Length);
+                    Marshal.Copy(p, data, 0, data.Length);
+                }
             }
-
-            Marshal.FreeHGlobal(p);
+            finally
+            {
+                Marshal.FreeHGlobal(p);
+            }
             string data_str = System.Text.Encoding.UTF8.GetString(data, 0, data.Length);
             data_str = data_str.Split('\0')[0];
 
@@ -576,22 +588,28 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     // the terminator to fit, so a name of Size1 bytes or more throws here.
                     source_bytes[i] = 0;
                     IntPtr ptr = Marshal.AllocHGlobal(source_bytes.Length);
-                    Marshal.Copy(source_bytes, 0, ptr, source_bytes.Length);
-                    // Set profile name
-                    DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
-                    wait(20);
-
-                    // Only the bytes that held the name are cleared. The rest of the buffer is
-                    // already zero, so the read-back starts from an all-zero buffer.
-                    for (i = 0; i < destination_bytes.Length; i++)
+                    try
                     {
-                        source_bytes[i] = 0;
-                    }
+                        Marshal.Copy(source_bytes, 0, ptr, source_bytes.Length);
+                        // Set profile name
+                        DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
+                        wait(20);
 
-                    // Get profile name
-                    DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
-                    Marshal.Copy(ptr, source_bytes, 0, source_bytes.Length);
-                    Marshal.FreeHGlobal(ptr);
+                        // Only the bytes that held the name are cleared. The rest of the buffer is
+                        // already zero, so the read-back starts from an all-zero buffer.
+                        for (i = 0; i < destination_bytes.Length; i++)
+                        {
+                            source_bytes[i] = 0;
+                        }
+
+                        // Get profile name
+                        DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
+                        Marshal.Copy(ptr, source_bytes, 0, source_bytes.Length);
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(ptr);
+                    }
 
                     // Check the changing if effective
                     is_set_succeeded = System.Text.Encoding.UTF8.GetString(source_bytes, 0, source_bytes.Length).Split('\0')[0].ToLower().Equals(profile_name.ToLower()) ? true : false;
@@ -622,12 +640,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // leave room for the terminator.
                 source_bytes[i] = 0;
                 IntPtr ptr = Marshal.AllocHGlobal(source_bytes.Length);
-                Marshal.Copy(source_bytes, 0, ptr, source_bytes.Length);
+                try
+                {
+                    Marshal.Copy(source_bytes, 0, ptr, source_bytes.Length);
 
-                // This sets only the name used by the next save operation. Unlike SetProfileName,
-                // nothing is read back to check it.
-                DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hProfileNameForSaveOp, _TLDeviceChannel.NO_CHANNEL, ptr);
-                Marshal.FreeHGlobal(ptr);
+                    // This sets only the name used by the next save operation. Unlike SetProfileName,
+                    // nothing is read back to check it.
+                    DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hProfileNameForSaveOp, _TLDeviceChannel.NO_CHANNEL, ptr);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(ptr);
+                }
             }
             catch (Exception ex)
             {
@@ -792,10 +816,16 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             }
 
                             // Get profile name
-                            DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
-                            Marshal.Copy(ptr, source_bytes, 0, source_bytes.Length);
+                            try
+                            {
+                                DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
+                                Marshal.Copy(ptr, source_bytes, 0, source_bytes.Length);
+                            }
+                            finally
+                            {
+                                Marshal.FreeHGlobal(ptr);
+                            }
 
-                            Marshal.FreeHGlobal(ptr);
 
                             string profile_name = System.Text.Encoding.UTF8.GetString(source_bytes, 0, source_bytes.Length);
                             profile_name = profile_name.Split('\0')[0];
