@@ -241,12 +241,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                     _isInitialized = true;
                                                     UpdateShutterControllerStatus(false, 0);
                                                 }
-                                                catch (Exception e)
+                                                catch (Exception)
                                                 {
-                                                    // If any step of the reload fails, it is logged
-                                                    // and passed to the catch below, which sets
-                                                    // ReloadProfile so the next poll retries it.
-                                                    ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; register_Notification_callback", e);
+                                                    // If any step of the reload fails, it is passed
+                                                    // to the catch below, which reports it once and
+                                                    // sets ReloadProfile so the next poll retries it.
                                                     throw;
                                                 }
                                                 UpdatingProfile = false;
