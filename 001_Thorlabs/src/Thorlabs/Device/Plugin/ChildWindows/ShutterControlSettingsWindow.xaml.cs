@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 namespace Thorlabs.Device.Plugin.ChildWindows
 {
 	/// <summary>
-	/// Interaction logic for ShutterControlSettingWindow.xaml
+	/// Interaction logic for ShutterControlSettingsWindow.xaml
 	/// </summary>
 	public partial class ShutterControlSettingsWindow : Window, INotifyPropertyChanged
 	{
