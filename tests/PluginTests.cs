@@ -64,9 +64,9 @@ public class PluginTests
         languages.AddListener(strings);
         try
         {
-            Assert.Equal("Profile saved.", strings.GetLocalizationString(PluginLocalziationKey.SaveProfileSucceeded));
+            Assert.Equal("Profile saved.", strings.GetLocalizationString(PluginLocalizationKey.SaveProfileSucceeded));
             languages.SetLanguage("zh-CN");
-            Assert.Equal("配置已保存。", strings.GetLocalizationString(PluginLocalziationKey.SaveProfileSucceeded));
+            Assert.Equal("配置已保存。", strings.GetLocalizationString(PluginLocalizationKey.SaveProfileSucceeded));
         }
         finally { languages.SetLanguage("en-US"); }
     }

@@ -91,9 +91,9 @@ namespace TL_DeviceSDKCS
         {
             // The returned name is limited by this 32-character buffer, the same size used for the
             // command name.
-            StringBuilder tmp_command_name = new StringBuilder(32);
-            Wrapper.GetCommandIO(CmdRef, io_type, io_index, tmp_command_name);
-            io_name = tmp_command_name.ToString();
+            StringBuilder tmp_io_name = new StringBuilder(32);
+            Wrapper.GetCommandIO(CmdRef, io_type, io_index, tmp_io_name);
+            io_name = tmp_io_name.ToString();
         }
         #endregion
 

@@ -33,7 +33,7 @@ namespace TL_DeviceSDKCS
 
             // With a zero handle, the HandleRef is still created but no native call is made, and
             // every string property stays null.
-            if (deviceHandle != global::System.IntPtr.Zero)
+            if (deviceHandle != IntPtr.Zero)
             {
                 // Each query resets maxLength to the full capacity and uses a new builder, sized
                 // to the same DotNetWrapper.StringLength.

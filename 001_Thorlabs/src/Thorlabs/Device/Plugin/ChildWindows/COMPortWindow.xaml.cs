@@ -96,52 +96,50 @@ namespace Thorlabs.Device.Plugin.ChildWindows
                 {
                     // Clears the previous error, so only a failure of this command is shown.
                     this.ErrorStatus = string.Empty;
-                    string temp = string.Empty;
-                    string tempST = string.Empty;
-                    string data = string.Empty;
-                    data = TL_DeviceSDKCS.DeviceService.WriteComPort(_dev, _hyperTerminalCommand);
+                    string terminal_text = string.Empty;
+                    string shown_text = string.Empty;
+                    string data = TL_DeviceSDKCS.DeviceService.WriteComPort(_dev, _hyperTerminalCommand);
                     // Drops the blank and whitespace-only lines the device returns.
-                    data = this.remove_space(data);
+                    data = this.remove_blank_lines(data);
 
                     // formatting the QUERY data
-                    temp = this.HyperTerminalText + "\n\n>" + _hyperTerminalCommand + "\n";
-                    temp += data;
+                    terminal_text = this.HyperTerminalText + "\n\n>" + _hyperTerminalCommand + "\n";
+                    terminal_text += data;
 
                     // There are no RemoveEmptyEntries here, so the blank line from "\n\n" counts
                     // toward the limit. For example, with text "A", command "B", reply "C\r" and a
                     // limit of 3: the parts are "A", "", ">B", "C", "", and ">B\rC\r\r" is kept.
-                    var temp_split = temp.Split(new char[] { '\r', '\n' });
-                    var num_temp_split = temp_split.Count();
+                    var lines = terminal_text.Split(new char[] { '\r', '\n' });
+                    var num_lines = lines.Count();
 
                     // number of lines displayed in com port window is controlled by _num_commands
-                    if (num_temp_split > this._num_commands)
+                    if (num_lines > this._num_commands)
                     {
                         // Keeps only the last _num_commands parts, each ended with '\r'.
                         for (int i = 0; i < _num_commands; i++)
                         {
-                            tempST += temp_split[num_temp_split - _num_commands + i];
-                            tempST += "\r";
+                            shown_text += lines[num_lines - _num_commands + i];
+                            shown_text += "\r";
                         }
                     }
                     else
                     {
-                        tempST = temp;
+                        shown_text = terminal_text;
                     }
 
                     // Have to reset TextBox new value to make the AutoScroll feature work fine
                     _hyperTerminalCommand = string.Empty;
                     // The setter ignores equal values, so clearing first forces a change even when
-                    // tempST matches the old text.
+                    // shown_text matches the old text.
                     this.HyperTerminalText = string.Empty;
-                    this.HyperTerminalText = tempST;
+                    this.HyperTerminalText = shown_text;
                 }
                 catch (Exception ex)
                 {
                     // Any failure in writing or formatting is shown in ErrorStatus instead of
                     // leaving the binding setter.
                     _hyperTerminalCommand = string.Empty;
-                    DateTime dt = DateTime.Now;
-                    this.ErrorStatus = dt.ToString("MM/dd/yyyy hh:mm:ss.fff") + "; Exception; WriteCommPort() failed: " + ex.Message;
+                    this.ErrorStatus = DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff") + "; Exception; WriteCommPort() failed: " + ex.Message;
                 }
             }
         }
@@ -167,19 +165,19 @@ namespace Thorlabs.Device.Plugin.ChildWindows
         /// "OK\r", and empty input gives "". Null input throws, and the command setter catches
         /// that.
         /// </summary>
-        private string remove_space(string st)
+        private string remove_blank_lines(string st)
         {
-            string temp = "";
-            var x = st.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var y in x)
+            string result = "";
+            var lines = st.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var line in lines)
             {
-                if (!string.IsNullOrWhiteSpace(y))
+                if (!string.IsNullOrWhiteSpace(line))
                 {
-                    temp += y;
-                    temp += "\r";
+                    result += line;
+                    result += "\r";
                 }
             }
-            return temp;
+            return result;
         }
         #endregion Method
 
@@ -192,9 +190,7 @@ namespace Thorlabs.Device.Plugin.ChildWindows
             if (e.Key == Key.Return)
             {
                 TextBox tBox = (TextBox)sender;
-                DependencyProperty prop = TextBox.TextProperty;
-
-                BindingExpression binding = BindingOperations.GetBindingExpression(tBox, prop);
+                BindingExpression binding = BindingOperations.GetBindingExpression(tBox, TextBox.TextProperty);
                 if (binding != null)
                 {
                     binding.UpdateSource();

@@ -56,12 +56,12 @@ namespace Thorlabs.Device.Plugin.EventHandler
             {
                 case 0:
                     eventAggregator.GetEvent<UpdateStatusEvent>().Publish(
-                            localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileSucceeded));
+                            localizationService.GetLocalizationString(PluginLocalizationKey.SaveProfileSucceeded));
                     break;
                 case 1:
                     // Marshalled to the UI thread so the message box can be shown even if the
                     // event is raised on another thread.
-                    Application.Current.Dispatcher.Invoke(() => MessageBox.Show(localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileFailed)));
+                    Application.Current.Dispatcher.Invoke(() => MessageBox.Show(localizationService.GetLocalizationString(PluginLocalizationKey.SaveProfileFailed)));
                     break;
                 default:
                     eventAggregator.GetEvent<UpdateStatusEvent>().Publish(string.Empty);
@@ -83,10 +83,10 @@ namespace Thorlabs.Device.Plugin.EventHandler
 
             var fileDirectory = string.Empty;
 
-            var shell = sfd.ShowDialog();
+            var dialogResult = sfd.ShowDialog();
 
             // Both a null result and false count as cancel and return -1, so no message is shown.
-            if (!shell.HasValue || !shell.Value)
+            if (!dialogResult.HasValue || !dialogResult.Value)
             {
                 return -1;
             }
@@ -135,10 +135,10 @@ namespace Thorlabs.Device.Plugin.EventHandler
             {
                 case 0:
                     eventAggregator.GetEvent<UpdateStatusEvent>().Publish(
-                        localizationService.GetLocalizationString(PluginLocalziationKey.LoadProfileSucceeded));
+                        localizationService.GetLocalizationString(PluginLocalizationKey.LoadProfileSucceeded));
                     break;
                 case 1:
-                    Application.Current.Dispatcher.Invoke(() => MessageBox.Show(localizationService.GetLocalizationString(PluginLocalziationKey.LoadProfileFailed)));
+                    Application.Current.Dispatcher.Invoke(() => MessageBox.Show(localizationService.GetLocalizationString(PluginLocalizationKey.LoadProfileFailed)));
                     break;
                 default:
                     eventAggregator.GetEvent<UpdateStatusEvent>().Publish(string.Empty);

@@ -1,7 +1,7 @@
 namespace Thorlabs.Device.Plugin.Localization
 {
     /// <summary> 定义了本地化键表 </summary>
-    public class LocalString : Shared.Localization.LocalizationExtensionTemplate<PluginLocalziationKey>
+    public class LocalString : Shared.Localization.LocalizationExtensionTemplate<PluginLocalizationKey>
     {
         /// <summary>
         /// Both constructors bind to the single plugin localization service.
@@ -13,7 +13,7 @@ namespace Thorlabs.Device.Plugin.Localization
         /// <summary>
         /// Kind picks which localized key this extension resolves.
         /// </summary>
-        public LocalString(PluginLocalziationKey kind) : base(PluginLocalizationService.GetInstance())
+        public LocalString(PluginLocalizationKey kind) : base(PluginLocalizationService.GetInstance())
         {
             this.Kind = kind;
         }

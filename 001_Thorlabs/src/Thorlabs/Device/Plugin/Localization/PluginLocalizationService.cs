@@ -1,7 +1,7 @@
 namespace Thorlabs.Device.Plugin.Localization
 {
     /// <summary> 定义WPF的本地化控件，文本会随着系统的本地化设置而变化 </summary>
-    public class PluginLocalizationService : Shared.Localization.LocalizationServiceTemplate<PluginLocalziationKey>
+    public class PluginLocalizationService : Shared.Localization.LocalizationServiceTemplate<PluginLocalizationKey>
     {
         /// <summary> 声明一个私有实例 </summary>
         private static PluginLocalizationService instance = null;
@@ -18,7 +18,7 @@ namespace Thorlabs.Device.Plugin.Localization
             instance = new PluginLocalizationService();
             // Registering here means the shell gets its service the first time the service type is
             // used, before any instance is handed out.
-            PluginLocalizationShell.ResiterService(instance);
+            PluginLocalizationShell.RegisterService(instance);
         }
 
         /// <summary> 获取控制器单例实例 </summary>

@@ -66,10 +66,10 @@ namespace Thorlabs.Device.Plugin.Model
                 {
                     if (this._hDevice != null)
                     {
-                        int rsl = DeviceService.CloseDevice(_hDevice);
+                        int result = DeviceService.CloseDevice(_hDevice);
                         deviceHandle = ERROR;
                         _connected_SC30_Device.Remove(this.SerialNO);
-                        return rsl;
+                        return result;
                     }
                 } else
                 {

@@ -12,22 +12,22 @@ namespace Thorlabs.Device.Plugin.Plugin
             // added here.
             List<string> lstTelerikResource = new List<string>();
             ResourceDictionary dict;
-            foreach (string temp in lstTelerikResource)
+            foreach (string themeFile in lstTelerikResource)
             {
-                String uri = String.Format(@"/Telerik.Windows.Themes.Material;component/Themes/"+temp);
-                ResourceDictionary dictTemp = new ResourceDictionary
+                String uri = "/Telerik.Windows.Themes.Material;component/Themes/" + themeFile;
+                ResourceDictionary themeDictionary = new ResourceDictionary
                 {
                     Source = new System.Uri(uri, UriKind.RelativeOrAbsolute),
                 };
                 // Merging the same Source twice would duplicate every style, so a theme already in
                 // the application is skipped.
-                if (IsNewResourceDictionary(dictTemp))
+                if (IsNewResourceDictionary(themeDictionary))
                 {
-                    Application.Current.Resources.MergedDictionaries.Add(dictTemp);
+                    Application.Current.Resources.MergedDictionaries.Add(themeDictionary);
                 }
             }
 
-            String strStyleURI = String.Format(@"/Thorlabs.SC30.Plugin;component/Styles/PluginStyles.xaml");
+            String strStyleURI = @"/Thorlabs.SC30.Plugin;component/Styles/PluginStyles.xaml";
             dict = new ResourceDictionary
             {
                 Source = new System.Uri(strStyleURI, UriKind.RelativeOrAbsolute),
@@ -36,7 +36,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             // merges them again.
             Application.Current.Resources.MergedDictionaries.Add(dict);
 
-            strStyleURI = String.Format("/Thorlabs.SC30.Plugin;component/Styles/Dictionary.xaml");
+            strStyleURI = "/Thorlabs.SC30.Plugin;component/Styles/Dictionary.xaml";
             dict = new ResourceDictionary
             {
                 Source = new System.Uri(strStyleURI, UriKind.RelativeOrAbsolute),

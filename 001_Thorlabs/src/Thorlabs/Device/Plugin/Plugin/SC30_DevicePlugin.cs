@@ -84,7 +84,7 @@ namespace Thorlabs.Device.Plugin.Plugin
         /// <returns>IPluginUI</returns>
         public override IPluginUI GetPluginUI()
         {
-            return (IPluginUI)this.ui;
+            return this.ui;
         }
         /// <summary>
         /// Static, so one plug-in instance's mode applies to every instance in the process.

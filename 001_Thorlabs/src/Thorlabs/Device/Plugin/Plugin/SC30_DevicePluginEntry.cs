@@ -77,7 +77,7 @@ namespace Thorlabs.Device.Plugin.Plugin
         /// Create the plugin instance
         /// </summary>
         /// <returns>DevicePlugin Instance</returns>
-        public DevicePlugin CreatePluginStandlone()
+        public DevicePlugin CreatePluginStandalone()
         {
             return new SC30_DevicePlugin(true);
         }
@@ -114,10 +114,10 @@ namespace Thorlabs.Device.Plugin.Plugin
                     // drops its last item.
                     for (int i = 0; i < results.Count - 1; i = i + 2)
                     {
-                        string strResoure = results[i + 1];
-                        if (strResoure.ToUpper().Contains(ThorlabsProduct.HardwareFilterName))
+                        string strResource = results[i + 1];
+                        if (strResource.ToUpper().Contains(ThorlabsProduct.HardwareFilterName))
                         {
-                            var infoItems = strResoure.Split('&');
+                            var infoItems = strResource.Split('&');
                             DeviceInfo device = new DeviceInfo();
                             device.SerialNumber = results[i];
 
@@ -128,7 +128,7 @@ namespace Thorlabs.Device.Plugin.Plugin
                             device.FWVersion = infoItems[4];
                             device.Port = infoItems[5];
                             // Devices found here open the stand-alone plug-in.
-                            device.CreatePlugin = CreatePluginStandlone;
+                            device.CreatePlugin = CreatePluginStandalone;
 
                             deviceinfos.Add(device);
                         }
@@ -142,13 +142,13 @@ namespace Thorlabs.Device.Plugin.Plugin
         private int List(ref string result)
         {
             string val = string.Empty;
-            int availabledevices = 0;
+            int availableModules = 0;
             int devices = 0;
             Dictionary<string, TL_Device> _delta_device_list = new Dictionary<string, TL_Device>();
 
             try
             {
-                availabledevices = _deviceManager.NumAvailablePluginModules();
+                availableModules = _deviceManager.NumAvailablePluginModules();
                 // Raises any error the native manager reported; on failure the result is empty and
                 // 0 is returned.
                 ErrorHandler.ThrowException(new HandleRef(null, IntPtr.Zero), string.Empty);
@@ -160,16 +160,16 @@ namespace Thorlabs.Device.Plugin.Plugin
             }
 
             // Native module and device indexes are one-based.
-            for (int i = 1; i <= availabledevices; i++)
+            for (int i = 1; i <= availableModules; i++)
             {
                 PluginModule pluginModule = null;
                 string vendorid = null;
                 string productid = null;
                 try
                 {
-                    IntPtr phdevice = _deviceManager.GetPluginModule(i);
+                    IntPtr phModule = _deviceManager.GetPluginModule(i);
                     ErrorHandler.ThrowException(new HandleRef(null, IntPtr.Zero), string.Empty);
-                    pluginModule = new PluginModule(phdevice);
+                    pluginModule = new PluginModule(phModule);
                     vendorid = pluginModule.ModuleVendorID;
                     productid = pluginModule.ModuleProductID;
                 }
@@ -198,20 +198,19 @@ namespace Thorlabs.Device.Plugin.Plugin
                     {
                         try
                         {
-                            IntPtr phdevice;
-                            TL_Device devicemodule = null;
-                            phdevice = pluginModule.GetDevice(j);
+                            TL_Device tlDevice = null;
+                            IntPtr phdevice = pluginModule.GetDevice(j);
                             ErrorHandler.ThrowException(pluginModule.ModuleHandleRef, string.Empty);
                             try
                             {
-                                devicemodule = new TL_Device(phdevice);
-                                ErrorHandler.ThrowException(devicemodule.DeviceHandleRef, string.Empty);
+                                tlDevice = new TL_Device(phdevice);
+                                ErrorHandler.ThrowException(tlDevice.DeviceHandleRef, string.Empty);
                             }
                             catch (Exception e)
                             {
                                 e.ToString();
                             }
-                            string strDeviceSerial = devicemodule.SerialNumber;
+                            string strDeviceSerial = tlDevice.SerialNumber;
 
                             // Ids are hex strings turned to decimal, so "0x1313" becomes "v4883"
                             // and "0x100E" becomes "p4110".
@@ -219,11 +218,11 @@ namespace Thorlabs.Device.Plugin.Plugin
 
                             string strDeviceVendorId = "v" + v.ToString();
                             v = Convert.ToInt16(productid, 16);
-                            string strDevicetProductId = "p" + v.ToString();
+                            string strDeviceProductId = "p" + v.ToString();
                             string strDeviceModel = "SC30";
                             string strDeviceManufacturer = "Thorlabs";
-                            string strDeviceVersion = devicemodule.DeviceVersion;
-                            string strCommPort = devicemodule.CommPortName;
+                            string strDeviceVersion = tlDevice.DeviceVersion;
+                            string strCommPort = tlDevice.CommPortName;
                             bool isSC30Opened = false;
                             // Devices already opened by a data service are left out of the result
                             // and the delta list.
@@ -233,9 +232,9 @@ namespace Thorlabs.Device.Plugin.Plugin
                             }
                             if (!isSC30Opened)
                             {
-                                val = val + strDeviceSerial + "," + strDeviceVendorId + "&" + strDevicetProductId + "&" + strDeviceModel
+                                val = val + strDeviceSerial + "," + strDeviceVendorId + "&" + strDeviceProductId + "&" + strDeviceModel
                                 + "&" + strDeviceManufacturer + "&" + strDeviceVersion + "&" + strCommPort + "&COM" + ",";
-                                _delta_device_list[strDeviceSerial] = devicemodule;
+                                _delta_device_list[strDeviceSerial] = tlDevice;
                             }
 
                            

@@ -12,7 +12,7 @@ namespace Thorlabs.Device.Plugin.Plugin
         /// <summary>
         /// Kept but not used; GetActions reads the data service type by reflection.
         /// </summary>
-        private SC30_DeviceDataService sc30_DevicedataService;
+        private SC30_DeviceDataService sc30_DeviceDataService;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SC30_DeviceSDK" /> class.
@@ -20,7 +20,7 @@ namespace Thorlabs.Device.Plugin.Plugin
         /// <param name="dataService">The data service instance.</param>
         public SC30_DeviceSDK(SC30_DeviceDataService dataService)
         {
-            this.sc30_DevicedataService = dataService;
+            this.sc30_DeviceDataService = dataService;
         }
 
         /// <summary>

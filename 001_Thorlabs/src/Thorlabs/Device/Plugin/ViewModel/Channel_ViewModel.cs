@@ -177,12 +177,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
             object val = this.byteValue;
             DeviceService.GetParameterValueFromDevice(this._deviceDataService._hDevice, this._hEnableChannel, (_TLDeviceChannel)this.Channel_Index, ref val);
             this.byteValue = Convert.ToByte(val);
-            bool triggerChanged = this.byteValue == 1;
+            bool enabled = this.byteValue == 1;
             // The change is also forced before initialization, so the button text and colour get
             // set on the first poll even if the state matches the default false.
-            if (this._enableChannel != triggerChanged || !this.isInitialized)
+            if (this._enableChannel != enabled || !this.isInitialized)
             {
-                this._enableChannel = triggerChanged;
+                this._enableChannel = enabled;
                 if (update)
                 {
                     this.Update_ChannelEnableState();
@@ -265,18 +265,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // The device string holds two flags, "blade,diaphragm". Index 0 is the blade flag and
             // index 1 is the diaphragm flag. A reply without a comma has no index 1, so reading it
             // throws IndexOutOfRangeException.
-            string[] array = str.Split(new char[] { ',' }, 2);
-            string[] array2 = str.Split(new char[] { ',' }, 2);
-            string s = array[0].Trim();
-            string s2 = array2[1].Trim();
+            string[] flags = str.Split(new char[] { ',' }, 2);
+            string bladeFlag = flags[0].Trim();
+            string diaphragmFlag = flags[1].Trim();
             // Convert.ToByte throws on an empty or non-numeric field. Only the exact value 1
             // counts as connected.
-            bool flag = Convert.ToByte(s) == 1;
+            bool flag = Convert.ToByte(bladeFlag) == 1;
             if (this.IsBladeShutterConnected != flag)
             {
                 this._isBladeShutterConnected = flag;
             }
-            flag = Convert.ToByte(s2) == 1;
+            flag = Convert.ToByte(diaphragmFlag) == 1;
             if (this.IsDiaphragmShutterConnected != flag)
             {
                 this._isDiaphragmShutterConnected = flag;
@@ -459,15 +458,15 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // The error word carries one bit group per channel. Channel 1 uses the low bits and
             // any other index uses the same codes shifted left by 4 (×16). Example: "stuck" is 16
             // on CH1 and 256 on CH2.
-            int bl_factor = (Channel_Index == 1) ? 1 : 16;
+            int channel_factor = (Channel_Index == 1) ? 1 : 16;
             // A code is matched only when exactly one known value is present. Combined bits, such
             // as warning plus over-temperature (5 on CH1), fall through to "no error, no warning".
-            if (_shutterError == 4*bl_factor || _shutterError == 8 * bl_factor || _shutterError == 16 * bl_factor)
+            if (_shutterError == 4*channel_factor || _shutterError == 8 * channel_factor || _shutterError == 16 * channel_factor)
             {
                 HasShutterError = true;
                 HasShutterWarning = false;
             }
-            else if (_shutterError == bl_factor)
+            else if (_shutterError == channel_factor)
             {
                 HasShutterWarning = true;
                 HasShutterError = false;
@@ -478,22 +477,22 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 HasShutterWarning = false;
             }
 
-            if (_shutterError == 4 * bl_factor)
+            if (_shutterError == 4 * channel_factor)
             {
                 ShutterErrorString = "CH" + Channel_Index.ToString() + ": " + SelectedShutter + " over temperature.";
                 ShutterWarningString = string.Empty;
             }
-            else if (_shutterError == 8 * bl_factor)
+            else if (_shutterError == 8 * channel_factor)
             {
                 ShutterErrorString = "CH" + Channel_Index.ToString() + ": " + SelectedShutter + " over max frequency.";
                 ShutterWarningString = string.Empty;
             }
-            else if (_shutterError == 16 * bl_factor)
+            else if (_shutterError == 16 * channel_factor)
             {
                 ShutterErrorString = "CH" + Channel_Index.ToString() + ": " + SelectedShutter + " stuck.";
                 ShutterWarningString = string.Empty;
             }
-            else if (_shutterError == bl_factor)
+            else if (_shutterError == channel_factor)
             {
                 ShutterErrorString = string.Empty;
                 ShutterWarningString = "CH" + Channel_Index.ToString() + ": " + SelectedShutter + " temperature warning.";
@@ -701,20 +700,20 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // The name is copied into a buffer of Size1 bytes with a NUL terminator. A
                         // name whose UTF-8 length is Size1 or more throws
                         // IndexOutOfRangeException, and the catch reports it.
-                        byte[] _shutter_set = new byte[this._hSelectedShutter.Size1];
-                        byte[] shutterArray = Encoding.UTF8.GetBytes(this._selectedShutter);
+                        byte[] buffer = new byte[this._hSelectedShutter.Size1];
+                        byte[] name_bytes = Encoding.UTF8.GetBytes(this._selectedShutter);
                         int j;
-                        for (j = 0; j < shutterArray.Length; j++)
+                        for (j = 0; j < name_bytes.Length; j++)
                         {
-                            _shutter_set[j] = shutterArray[j];
+                            buffer[j] = name_bytes[j];
                         }
                         // The explicit NUL ends the string for the device. The rest of the buffer
                         // is already zero from the array allocation.
-                        _shutter_set[j] = 0;
-                        IntPtr iptr = Marshal.AllocHGlobal(_shutter_set.Length);
+                        buffer[j] = 0;
+                        IntPtr iptr = Marshal.AllocHGlobal(buffer.Length);
                         try
                         {
-                            Marshal.Copy(_shutter_set, 0, iptr, _shutter_set.Length);
+                            Marshal.Copy(buffer, 0, iptr, buffer.Length);
                             DeviceService.SetArrayDataToDevice(this._deviceDataService._hDevice, this._hSelectedShutter, (_TLDeviceChannel)this.Channel_Index, iptr);
                         }
                         finally

@@ -183,14 +183,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             SetProfileName(storeToDeviceWindow.ConfigurationName, 5);
                     }
 
-                    bool result = false;
-                    int num = 0;
+                    bool nameConfirmed = false;
+                    int attempts = 0;
                     string profileName = string.Empty;
                     // Polls the device until the stored name reads back matching what the user
                     // entered. A mismatch or a failed read counts toward the limit of 20, and each
                     // pass waits 20 ms, so a device that never matches is given roughly
                     // 20 × 20 ms = 400 ms plus read time.
-                    while (!result && num < 20)
+                    while (!nameConfirmed && attempts < 20)
                     {
                         try
                         {
@@ -218,21 +218,21 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                             // The comparison ignores case, so a device that changes the case of
                             // the name still counts as a match.
-                            result = profileName.ToLower().Equals(storeToDeviceWindow.ConfigurationName.ToLower()) ? true : false;
-                            if (!result)
-                                ++num;
+                            nameConfirmed = profileName.ToLower().Equals(storeToDeviceWindow.ConfigurationName.ToLower()) ? true : false;
+                            if (!nameConfirmed)
+                                ++attempts;
                             wait(20);
                         }
                         catch (Exception ex)
                         {
                             ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; ClearProfile", ex);
-                            ++num;
+                            ++attempts;
                         }
                     }
                     // The slot shows the name read back from the device, not the name typed in the
                     // dialog. On a timeout, the last value read is shown with the read-only brush.
                     deviceProfile_VM.Profile_Name = profileName;
-                    if (result)
+                    if (nameConfirmed)
                         deviceProfile_VM.CB_Foreground = (SolidColorBrush)(Application.Current.Resources["MarkerBrushKey"]);
                     else
                         deviceProfile_VM.CB_Foreground = (SolidColorBrush)(Application.Current.Resources["ReadOnlyBorderBrushKey"]);
@@ -329,21 +329,21 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             DeviceService.GetParameterValueFromDevice(_sc30_DeviceDataService._hDevice, _hNumCommands, _TLDeviceChannel.NO_CHANNEL, ref obj);
                             byteValue = Convert.ToByte(obj);
 
-                            COMPortWindow cOMPortWindow = new COMPortWindow(this.SerialNumber, _sc30_DeviceDataService._hDevice, byteValue);
-                            cOMPortWindow.DataContext = this;
+                            COMPortWindow comPortWindow = new COMPortWindow(this.SerialNumber, _sc30_DeviceDataService._hDevice, byteValue);
+                            comPortWindow.DataContext = this;
                             if (IsStandAlone)
                             {
-                                cOMPortWindow.Owner = Application.Current.MainWindow;
+                                comPortWindow.Owner = Application.Current.MainWindow;
                             }
                             else
                             {
-                                WindowInteropHelper windowHelper = new WindowInteropHelper(cOMPortWindow);
+                                WindowInteropHelper windowHelper = new WindowInteropHelper(comPortWindow);
                                 windowHelper.Owner = currentProcess.MainWindowHandle;
                             }
-                            cOMPortWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
-                            cOMPortWindow.ShowInTaskbar = true;
+                            comPortWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
+                            comPortWindow.ShowInTaskbar = true;
 
-                            if (cOMPortWindow.ShowDialog() == true)
+                            if (comPortWindow.ShowDialog() == true)
                                 return;
                         }
                         catch (Exception ex)
@@ -631,7 +631,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     {
                         try
                         {
-                            bool result = true;
+                            bool isAsciiPath = true;
                             Microsoft.Win32.OpenFileDialog openConfigurationDialogue1 =
                                 new Microsoft.Win32.OpenFileDialog();
                             openConfigurationDialogue1.Title = "Load SC30 User Settings";
@@ -646,20 +646,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // The ASCII round trip turns every non-ASCII character into
                                     // '?', so a difference from the original path means the path
                                     // contains non-ASCII characters.
-                                    string fineNameUsingASCII = Encoding.ASCII.GetString(Encoding.ASCII.GetBytes(openConfigurationDialogue1.FileName));
-                                    result = openConfigurationDialogue1.FileName.Equals(fineNameUsingASCII);
+                                    string fileNameUsingASCII = Encoding.ASCII.GetString(Encoding.ASCII.GetBytes(openConfigurationDialogue1.FileName));
+                                    isAsciiPath = openConfigurationDialogue1.FileName.Equals(fileNameUsingASCII);
                                 }
 
-                                if (result == false)
+                                if (isAsciiPath == false)
                                 {
                                     throw new Exception("Loading user settings failed: The file path '" + openConfigurationDialogue1.FileName + "' contains invalid characters");
                                 }
 
-                                FileStream aSerializedFile = null;
-
                                 XmlSerializer aXMLSerializer = new XmlSerializer(typeof(SC30_Configuration));
 
-                                aSerializedFile = new FileStream(openConfigurationDialogue1.FileName, FileMode.Open);
+                                FileStream aSerializedFile = new FileStream(openConfigurationDialogue1.FileName, FileMode.Open);
                                 try
                                 {
                                     // DTDs are rejected and no resolver is set, so the settings
@@ -857,11 +855,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             Marshal.FreeHGlobal(unmanagedPointer);
                         }
 
-                        string str2 = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
+                        string firmwareText = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                         // The firmware string holds two parts separated by ':', each ending in a
                         // word that begins with 'v'. For example, "Main v1.2: Disp v3.4\0\0" gives
                         // a mainboard version of "1.2" and a display version of "3.4".
-                        string mainboardFirmVer = str2.Split(new char[] { ':' }, 2)[0].Trim();
+                        string mainboardFirmVer = firmwareText.Split(new char[] { ':' }, 2)[0].Trim();
                         mainboardFirmVer = mainboardFirmVer.Split(new char[] { ' ' }, 2)[1].Trim();
                         int vIndex = mainboardFirmVer.IndexOf('v');
                         _firmwareVersion = mainboardFirmVer.Substring(vIndex + 1);
@@ -871,7 +869,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                         // The display part comes after the first ':'. The NUL padding is cut off
                         // before the version is extracted.
-                        string displayFirmVer = str2.Split(new char[] { ':' }, 2)[1].Trim();
+                        string displayFirmVer = firmwareText.Split(new char[] { ':' }, 2)[1].Trim();
                         displayFirmVer = displayFirmVer.Split(new char[] { '\0' }, 2)[0];
                         displayFirmVer = displayFirmVer.Split(new char[] { ' ' }, 2)[1];
                         vIndex = displayFirmVer.IndexOf('v');
@@ -1019,11 +1017,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
             byteValue = Convert.ToByte(obj);
 
             // Only the value 1 counts as enabled. Any other byte is treated as disabled.
-            bool convertedByte = (byteValue == 1)? true : false;
+            bool enabled = byteValue == 1;
 
-            if (_enableDisplayingParameters != convertedByte || !_isInitialized)
+            if (_enableDisplayingParameters != enabled || !_isInitialized)
             {
-                _enableDisplayingParameters = convertedByte;
+                _enableDisplayingParameters = enabled;
                 UpdateOnDisplayPropertyChanged("EnableDisplayingParameters");
             }
         }

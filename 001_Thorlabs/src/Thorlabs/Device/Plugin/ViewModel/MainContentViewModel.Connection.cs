@@ -78,12 +78,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 channel_Shutter_vm.IsInitialized = false;
             }
 
-            System.DateTime tStart, tEnd;
-            double time;
+            System.DateTime tNow, tWaitStart;
+            double elapsedSeconds;
 
-            tStart = System.DateTime.Now;
-            tEnd = tStart;
-            time = 0;
+            tNow = System.DateTime.Now;
+            tWaitStart = tNow;
+            elapsedSeconds = 0;
             if (IsDeviceOperable)
             {
                 try
@@ -95,13 +95,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // / 1e9 gives seconds; for example 30,000,000 ticks * 100 / 1e9 = 3.0 s.
                         // The loop spins without sleeping, so it holds this thread for the whole
                         // wait.
-                        while (!(DeviceService.IsCommPortEventUnsubscribed(_sc30_DeviceDataService._hDevice)) && (time < 3))   //timeout : 3 seconds
+                        while (!(DeviceService.IsCommPortEventUnsubscribed(_sc30_DeviceDataService._hDevice)) && (elapsedSeconds < 3))   //timeout : 3 seconds
                         {
-                            tStart = System.DateTime.Now;
-                            // Elapsed time is measured from tEnd, which is fixed at entry, not
-                            // from the previous pass, so time grows steadily until the 3 second
-                            // limit is reached.
-                            time = (tStart.Ticks - tEnd.Ticks) * 100.0 / 1000000000;
+                            tNow = System.DateTime.Now;
+                            // Elapsed time is measured from tWaitStart, which is fixed at entry,
+                            // not from the previous pass, so elapsedSeconds grows steadily until
+                            // the 3 second limit is reached.
+                            elapsedSeconds = (tNow.Ticks - tWaitStart.Ticks) * 100.0 / 1000000000;
                         }
                         if (this.IsDeviceOpen)
                         {

@@ -426,10 +426,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // them being present.
             if (_deviceProfileVMs.Count == 0)
             {
-                List<string> temp_list = new List<string> { "(Empty)", "(Empty)", "(Empty)", "(Empty)", "(Empty)" };
+                List<string> empty_slot_names = new List<string> { "(Empty)", "(Empty)", "(Empty)", "(Empty)", "(Empty)" };
                 // Slot numbers start at 1 to match the device channels used for profile names.
                 byte profile_idx = 1;
-                foreach (var item in temp_list)
+                foreach (var item in empty_slot_names)
                 {
                     DeviceProfile_ViewModel item_vm = new DeviceProfile_ViewModel() { Profile_Name = item };
                     // A new entry's IsAllocated decides which brush it gets.
@@ -565,46 +565,46 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private void SetProfileName(string profile_name, byte profile_idx)
         {
             bool is_set_succeeded = false;
-            int num = 0;
+            int attempts = 0;
 
             // The write is repeated until the name read back from the slot matches the requested
             // one, at most 20 times. An exception inside the attempt is reported and the attempt
             // is repeated.
-            while (!is_set_succeeded && num++ < 20)
+            while (!is_set_succeeded && attempts++ < 20)
             {
                 try
                 {
                     // Marks a profile change before the write so the change tracking sees it even
                     // if the write throws.
                     _change_flags["ProfileOp"] = true;
-                    byte[] source_bytes = new byte[_hProfileName.Size1];
-                    byte[] destination_bytes = System.Text.Encoding.UTF8.GetBytes(profile_name);
+                    byte[] buffer = new byte[_hProfileName.Size1];
+                    byte[] name_bytes = System.Text.Encoding.UTF8.GetBytes(profile_name);
                     int i = 0;
-                    for (; i < destination_bytes.Length; i++)
+                    for (; i < name_bytes.Length; i++)
                     {
-                        source_bytes[i] = destination_bytes[i];
+                        buffer[i] = name_bytes[i];
                     }
                     // A zero terminator follows the name. The UTF-8 length must be below Size1 for
                     // the terminator to fit, so a name of Size1 bytes or more throws here.
-                    source_bytes[i] = 0;
-                    IntPtr ptr = Marshal.AllocHGlobal(source_bytes.Length);
+                    buffer[i] = 0;
+                    IntPtr ptr = Marshal.AllocHGlobal(buffer.Length);
                     try
                     {
-                        Marshal.Copy(source_bytes, 0, ptr, source_bytes.Length);
+                        Marshal.Copy(buffer, 0, ptr, buffer.Length);
                         // Set profile name
                         DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
                         wait(20);
 
                         // Only the bytes that held the name are cleared. The rest of the buffer is
                         // already zero, so the read-back starts from an all-zero buffer.
-                        for (i = 0; i < destination_bytes.Length; i++)
+                        for (i = 0; i < name_bytes.Length; i++)
                         {
-                            source_bytes[i] = 0;
+                            buffer[i] = 0;
                         }
 
                         // Get profile name
                         DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
-                        Marshal.Copy(ptr, source_bytes, 0, source_bytes.Length);
+                        Marshal.Copy(ptr, buffer, 0, buffer.Length);
                     }
                     finally
                     {
@@ -612,7 +612,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     }
 
                     // Check the changing if effective
-                    is_set_succeeded = System.Text.Encoding.UTF8.GetString(source_bytes, 0, source_bytes.Length).Split('\0')[0].ToLower().Equals(profile_name.ToLower()) ? true : false;
+                    is_set_succeeded = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length).Split('\0')[0].ToLower().Equals(profile_name.ToLower()) ? true : false;
                 }
                 catch (Exception ex)
                 {
@@ -629,20 +629,20 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             try
             {
-                byte[] source_bytes = new byte[_hProfileNameForSaveOp.Size1];
-                byte[] destination_bytes = System.Text.Encoding.UTF8.GetBytes(profile_name);
+                byte[] buffer = new byte[_hProfileNameForSaveOp.Size1];
+                byte[] name_bytes = System.Text.Encoding.UTF8.GetBytes(profile_name);
                 int i = 0;
-                for (; i < destination_bytes.Length; i++)
+                for (; i < name_bytes.Length; i++)
                 {
-                    source_bytes[i] = destination_bytes[i];
+                    buffer[i] = name_bytes[i];
                 }
                 // The same rule applies here: the UTF-8 name must be shorter than Size1 bytes to
                 // leave room for the terminator.
-                source_bytes[i] = 0;
-                IntPtr ptr = Marshal.AllocHGlobal(source_bytes.Length);
+                buffer[i] = 0;
+                IntPtr ptr = Marshal.AllocHGlobal(buffer.Length);
                 try
                 {
-                    Marshal.Copy(source_bytes, 0, ptr, source_bytes.Length);
+                    Marshal.Copy(buffer, 0, ptr, buffer.Length);
 
                     // This sets only the name used by the next save operation. Unlike SetProfileName,
                     // nothing is read back to check it.
@@ -792,8 +792,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     // The value given is the slot number from 1 to 5. It is used both as the clear
                     // command's value and as the channel for reading the name back.
-                    bool is_successed = false;
-                    int num = 0;
+                    bool is_cleared = false;
+                    int attempts = 0;
                     _change_flags["ProfileOp"] = true;
                     byte profile_idx = value;
                     object obj_val = profile_idx;
@@ -802,24 +802,24 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     DeviceService.SetParameterValueToDevice(_sc30_DeviceDataService._hDevice, _hClearProfile, _TLDeviceChannel.NO_CHANNEL, ref obj_val);
                     wait(20);
 
-                    while (!is_successed && num++ < 20)
+                    while (!is_cleared && attempts++ < 20)
                     {
                         try
                         {
-                            byte[] source_bytes = new byte[_hProfileName.Size1];
+                            byte[] buffer = new byte[_hProfileName.Size1];
 
-                            IntPtr ptr = Marshal.AllocHGlobal(source_bytes.Length);
+                            IntPtr ptr = Marshal.AllocHGlobal(buffer.Length);
 
-                            for (var i = 0; i < source_bytes.Length; i++)
+                            for (var i = 0; i < buffer.Length; i++)
                             {
-                                source_bytes[i] = 0;
+                                buffer[i] = 0;
                             }
 
                             // Get profile name
                             try
                             {
                                 DeviceService.GetArrayDataFromDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
-                                Marshal.Copy(ptr, source_bytes, 0, source_bytes.Length);
+                                Marshal.Copy(ptr, buffer, 0, buffer.Length);
                             }
                             finally
                             {
@@ -827,14 +827,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             }
 
 
-                            string profile_name = System.Text.Encoding.UTF8.GetString(source_bytes, 0, source_bytes.Length);
+                            string profile_name = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                             profile_name = profile_name.Split('\0')[0];
 
                             // The clear counts as done only when the slot reads "-----". Any other
                             // name keeps the loop polling every 20 ms, up to the limit.
-                            is_successed = profile_name.Equals("-----") ? true : false;
+                            is_cleared = profile_name.Equals("-----") ? true : false;
 
-                            if (is_successed)
+                            if (is_cleared)
                             {
                                 // Once the clear succeeds, the name is always "-----", so the slot
                                 // is shown as "(Empty)" with the unallocated brush.

@@ -38,7 +38,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             // This starts pessimistic. It becomes true only if a device with our
                             // serial number is found again in one of the matching modules.
                             bool _isConnected = false;
-                            int num_modules = 0, num_temp = 0;
+                            int num_modules = 0, num_devices = 0;
 
                             try
                             {
@@ -84,10 +84,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                 {
                                     try
                                     {
-                                        // If the device count fails, num_temp keeps its value from
+                                        // If the device count fails, num_devices keeps its value from
                                         // an earlier module, or 0. The status is set to lost here,
                                         // but the device loop can still run.
-                                        num_temp = pm.NumDevices();
+                                        num_devices = pm.NumDevices();
                                         ErrorHandler.ThrowException(pm.ModuleHandleRef, string.Empty);
                                     }
                                     catch (Exception e)
@@ -98,7 +98,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     // Device indices are 1-based. A device that cannot be opened
                                     // or read is skipped without changing _isConnected.
-                                    for (int j = 1; j <= num_temp; ++j)
+                                    for (int j = 1; j <= num_devices; ++j)
                                     {
                                         try
                                         {
@@ -144,7 +144,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // Receives the device status as a string of binary digits. It needs at least 64
                 // characters, because slices up to offset 48 + 16 are taken below. Each
                 // 16-character slice is one status word. Within a slice, character k is bit 15 -
-                // k, so status_temp[15] is the lowest bit and status_temp[0] is the highest.
+                // k, so status_word[15] is the lowest bit and status_word[0] is the highest.
                 Polling_Callback =
                     (string status) =>
                     {
@@ -179,19 +179,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             );
                             try
                             {
-                                string status_temp = String.Empty;
+                                string status_word = String.Empty;
                                 // Characters 32 to 47 form the word that holds the profile-changed
                                 // bit and the connection and sync bits handled further down.
-                                status_temp = status.Substring(32, 16);
+                                status_word = status.Substring(32, 16);
                                 // A pending ReloadProfile forces entry here even when the word is
                                 // zero. This is how a failed reload is retried on the next poll.
-                                if (Convert.ToUInt16(status_temp, 2) != 0 || ReloadProfile == true)
+                                if (Convert.ToUInt16(status_word, 2) != 0 || ReloadProfile == true)
                                 {
                                     // Character 4 of this word is bit 11. When it is set, or a
                                     // reload is pending, the whole profile is reloaded. In that
                                     // case the per-setting checks below are skipped for this
                                     // status.
-                                    if (status_temp[4] == '1' || ReloadProfile == true)
+                                    if (status_word[4] == '1' || ReloadProfile == true)
                                     {
                                         try
                                         {
@@ -296,25 +296,25 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                 // Characters 48 to 63 form the lowest status word. It holds
                                 // shutter state, mode, selected shutter, channel enable, arming
                                 // and error bits.
-                                status_temp = status.Substring(48, 16);
-                                if (Convert.ToUInt16(status_temp, 2) != 0)
+                                status_word = status.Substring(48, 16);
+                                if (Convert.ToUInt16(status_word, 2) != 0)
                                 {
                                     // Bit 6 says the shutter state of channel 1 changed. The new
                                     // open state itself is in bit 8, at character 7.
-                                    if (status_temp[9] == '1') // s_IsShutterOpen[0]
+                                    if (status_word[9] == '1') // s_IsShutterOpen[0]
                                     {
                                         // Shutter state is applied straight from the status bits,
                                         // with no change-flag check, so it always follows the
                                         // device.
-                                        _channel_VMs[0].ShutterState = (status_temp[7] == '1' ? true : false);
+                                        _channel_VMs[0].ShutterState = (status_word[7] == '1' ? true : false);
                                     }
                                     // Bit 7 is the change bit for channel 2. Its open state is bit
                                     // 9, at character 6.
-                                    if (status_temp[8] == '1') // s_IsShutterOpen[1]
+                                    if (status_word[8] == '1') // s_IsShutterOpen[1]
                                     {
-                                        _channel_VMs[1].ShutterState = (status_temp[6] == '1' ? true : false);
+                                        _channel_VMs[1].ShutterState = (status_word[6] == '1' ? true : false);
                                     }
-                                    if (status_temp[15] == '1') // s_SelectedActiveMode
+                                    if (status_word[15] == '1') // s_SelectedActiveMode
                                     {
                                         // A set change flag means the change came from this UI.
                                         // The echo is absorbed by clearing the flag instead of
@@ -325,35 +325,35 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         else
                                             _change_flags["ActiveMode"] = false;
                                     }
-                                    if (status_temp[14] == '1') // s_SelectedShutter[0]
+                                    if (status_word[14] == '1') // s_SelectedShutter[0]
                                     {
                                         if (_change_flags["SelectedShutter1"] == false)
                                             getShutters(0);
                                         else
                                             _change_flags["SelectedShutter1"] = false;
                                     }
-                                    if (status_temp[13] == '1') // s_SelectedShutter[1]
+                                    if (status_word[13] == '1') // s_SelectedShutter[1]
                                     {
                                         if (_change_flags["SelectedShutter2"] == false)
                                             getShutters(1);
                                         else
                                             _change_flags["SelectedShutter2"] = false;
                                     }
-                                    if (status_temp[12] == '1') // s_IsChannelOpen[0]
+                                    if (status_word[12] == '1') // s_IsChannelOpen[0]
                                     {
                                         if (_change_flags["EnableChannel1"] == false)
                                             _channel_VMs[0].Get_EnableChannel(true);
                                         else
                                             _change_flags["EnableChannel1"] = false;
                                     }
-                                    if (status_temp[11] == '1') // s_IsChannelOpen[1]
+                                    if (status_word[11] == '1') // s_IsChannelOpen[1]
                                     {
                                         if (_change_flags["EnableChannel2"] == false)
                                             _channel_VMs[1].Get_EnableChannel(true);
                                         else
                                             _change_flags["EnableChannel2"] = false;
                                     }
-                                    if (status_temp[10] == '1') // s_IsShutterControllerArmed
+                                    if (status_word[10] == '1') // s_IsShutterControllerArmed
                                     {
                                         if(_change_flags["IsShutterControllerArmed"] == false)
                                             Get_UnlockedState(true);
@@ -362,11 +362,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     // Error flags are always re-read, because they are raised by
                                     // the device and have no change flag.
-                                    if (status_temp[5] == '1') // s_ShutterErrorFlags[0]
+                                    if (status_word[5] == '1') // s_ShutterErrorFlags[0]
                                     {
                                         _channel_VMs[0].Get_ShutterError(true);
                                     }
-                                    if (status_temp[4] == '1') // s_ShutterErrorFlags[1]
+                                    if (status_word[4] == '1') // s_ShutterErrorFlags[1]
                                     {
                                         _channel_VMs[1].Get_ShutterError(true);
                                     }
@@ -375,24 +375,24 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                 // connection, sync, interlock, display and knob bits. Bit 11, at
                                 // character 4, is not looked at again, because a set bit 11 has
                                 // already returned above.
-                                status_temp = String.Empty;
-                                status_temp = status.Substring(32, 16);
-                                if (Convert.ToUInt16(status_temp, 2) != 0)
+                                status_word = String.Empty;
+                                status_word = status.Substring(32, 16);
+                                if (Convert.ToUInt16(status_word, 2) != 0)
                                 {
                                     // Bit 0 means the shutter type on channel 1 changed. The
                                     // shutter selection is re-read because it depends on the
                                     // connected type.
-                                    if (status_temp[15] == '1')
+                                    if (status_word[15] == '1')
                                     {
                                         _channel_VMs[0].Get_TypeShutterConnected();
                                         getShutters(0);
                                     }
-                                    if (status_temp[14] == '1')
+                                    if (status_word[14] == '1')
                                     {
                                         _channel_VMs[1].Get_TypeShutterConnected();
                                         getShutters(1);
                                     }
-                                    if (status_temp[13] == '1')
+                                    if (status_word[13] == '1')
                                     {
                                         if (_change_flags["SyncEnabledState"] == false)
                                             Get_SyncEnabledState(true);
@@ -403,7 +403,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // maximum, delay and delay unit are re-read in that order. The
                                     // maximum is always read and has no change flag, so the limit
                                     // is current before the delay value is shown.
-                                    if (status_temp[12] == '1')
+                                    if (status_word[12] == '1')
                                     {
                                         if (_change_flags["ManualSyncModeSel"] == false)
                                             Get_ManualSyncMode(true);
@@ -424,7 +424,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         else
                                             _change_flags["ManualSyncDelayUnit"] = false;
                                     }
-                                    if (status_temp[11] == '1')
+                                    if (status_word[11] == '1')
                                     {
                                         if (_change_flags["ExternalSyncModeSel"] == false)
                                             Get_ExternalSyncMode(true);
@@ -443,7 +443,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         else
                                             _change_flags["ExternalSyncDelayUnit"] = false;
                                     }
-                                    if (status_temp[10] == '1')
+                                    if (status_word[10] == '1')
                                     {
                                         if (_change_flags["InternalSyncModeSel"] == false)
                                             Get_InternalSyncMode(true);
@@ -462,7 +462,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         else
                                             _change_flags["InternalSyncDelayUnit"] = false;
                                     }
-                                    if (status_temp[9] == '1')
+                                    if (status_word[9] == '1')
                                     {
                                         if (_change_flags["TriggeredSyncModeSel"] == false)
                                             Get_TriggeredSyncMode(true);
@@ -481,14 +481,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         else
                                             _change_flags["TriggeredSyncDelayUnit"] = false;
                                     }
-                                    if (status_temp[8] == '1') // s_IsInterlockEnabled
+                                    if (status_word[8] == '1') // s_IsInterlockEnabled
                                     {
                                         if (_change_flags["EnableInterlockState"] == false)
                                             Get_EnableInterlockState(true);
                                         else
                                             _change_flags["EnableInterlockState"] = false;
                                     }
-                                    if (status_temp[7] == '1') // s_IsDisplayEnabled
+                                    if (status_word[7] == '1') // s_IsDisplayEnabled
                                     {
                                         // When the display setting came from this UI, the flag is
                                         // cleared and the property change is still raised. The
@@ -501,14 +501,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             UpdateOnDisplayPropertyChanged("EnableDisplayingParameters");
                                         }
                                     }
-                                    if (status_temp[6] == '1') // s_IsKnobLocked
+                                    if (status_word[6] == '1') // s_IsKnobLocked
                                     {
                                         // The knob lock is read-only from this side, so it is
                                         // always re-read with no change flag.
                                         Get_InterlockState(true);
                                     }
                                     // One bit covers seven display and knob settings together.
-                                    if (status_temp[5] == '1') // s_DblTapTimeout, s_KnobTimeout, s_KnobLEDEnable, s_KnobBrightnessPercent, s_KnobDimmingEnable, s_KnobDimmingTimeout, s_KnobDimmingBrightnessPercent
+                                    if (status_word[5] == '1') // s_DblTapTimeout, s_KnobTimeout, s_KnobLEDEnable, s_KnobBrightnessPercent, s_KnobDimmingEnable, s_KnobDimmingTimeout, s_KnobDimmingBrightnessPercent
                                     {
                                         // If any of the seven flags is clear, all seven are
                                         // re-read from the device. Only when every flag is set, so
@@ -558,20 +558,20 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         }
                                     }
                                 }
-                                status_temp = String.Empty;
+                                status_word = String.Empty;
                                 // Characters 16 to 31 form the internal and triggered mode
                                 // settings word for both channels.
-                                status_temp = status.Substring(16, 16);
-                                if (Convert.ToUInt16(status_temp, 2) != 0)
+                                status_word = status.Substring(16, 16);
+                                if (Convert.ToUInt16(status_word, 2) != 0)
                                 {
-                                    if (status_temp[11] == '1') // s_InternalModeSignalTypes[0] + s_InternalModeOpenTimes[0] + s_InternalModeOpenTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
+                                    if (status_word[11] == '1') // s_InternalModeSignalTypes[0] + s_InternalModeOpenTimes[0] + s_InternalModeOpenTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
                                     {
                                         if (_change_flags["InternalSignalType1"] == false)
                                             _channel_VMs[0].Shutter_Settings.Get_InternalModeSignalType(true);
                                         else
                                             _change_flags["InternalSignalType1"] = false;
                                     }
-                                    if (status_temp[10] == '1') // s_InternalModeSignalTypes[1] + s_InternalModeOpenTimes[1] + s_InternalModeOpenTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
+                                    if (status_word[10] == '1') // s_InternalModeSignalTypes[1] + s_InternalModeOpenTimes[1] + s_InternalModeOpenTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
                                     {
 
                                         if (_change_flags["InternalSignalType2"] == false)
@@ -584,7 +584,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // time and unit. Any other type reads frequency and duty
                                     // cycle. A change to the signal type in this same status is
                                     // read just above, before this check.
-                                    if (status_temp[9] == '1') // s_InternalModeOpenTimes[0] + s_InternalModeOpenTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
+                                    if (status_word[9] == '1') // s_InternalModeOpenTimes[0] + s_InternalModeOpenTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
                                     {
                                         if (_channel_VMs[0].Shutter_Settings.InternalModeSignalType == 0)
                                         {
@@ -611,7 +611,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["InternalDutyCycle1"] = false;
                                         }
                                     }
-                                    if (status_temp[8] == '1') // s_InternalModeOpenTimes[1] + s_InternalModeOpenTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
+                                    if (status_word[8] == '1') // s_InternalModeOpenTimes[1] + s_InternalModeOpenTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
                                     {
                                         if (_channel_VMs[1].Shutter_Settings.InternalModeSignalType == 0)
                                         {
@@ -641,7 +641,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // Close time follows the same rule as open time. With a
                                     // non-zero signal type it reads frequency and duty cycle
                                     // again, under the same flags as the open-time bit.
-                                    if (status_temp[7] == '1') // s_InternalModeCloseTimes[0] + s_InternalModeCloseTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
+                                    if (status_word[7] == '1') // s_InternalModeCloseTimes[0] + s_InternalModeCloseTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
                                     {
                                         if (_channel_VMs[0].Shutter_Settings.InternalModeSignalType == 0)
                                         {
@@ -668,7 +668,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["InternalDutyCycle1"] = false;
                                         }
                                     }
-                                    if (status_temp[6] == '1') // s_InternalModeCloseTimes[1] + s_InternalModeCloseTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
+                                    if (status_word[6] == '1') // s_InternalModeCloseTimes[1] + s_InternalModeCloseTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
                                     {
                                         if (_channel_VMs[1].Shutter_Settings.InternalModeSignalType == 0)
                                         {
@@ -695,14 +695,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["InternalDutyCycle2"] = false;
                                         }
                                     }
-                                    if (status_temp[5] == '1') // s_InternalModeCycleCounts[0]
+                                    if (status_word[5] == '1') // s_InternalModeCycleCounts[0]
                                     {
                                         if (_change_flags["InternalCycleCount1"] == false)
                                             _channel_VMs[0].Shutter_Settings.Get_InternalModeCycleCount(true);
                                         else
                                             _change_flags["InternalCycleCount1"] = false;
                                     }
-                                    if (status_temp[4] == '1') // s_InternalModeCycleCounts[1]
+                                    if (status_word[4] == '1') // s_InternalModeCycleCounts[1]
                                     {
                                         if (_change_flags["InternalCycleCount2"] == false)
                                             _channel_VMs[1].Shutter_Settings.Get_InternalModeCycleCount(true);
@@ -712,21 +712,21 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // The triggered-mode bits mirror the internal-mode ones:
                                     // signal type first, then open or close values chosen by
                                     // TriggeredModeSignalType.
-                                    if (status_temp[3] == '1') // s_TriggeredModeSignalTypes[0] + s_TriggeredModeOpenTimes[0] + s_TriggeredModeCloseTimes[0] + s_TriggeredModeOpenTimeUnits[0] + s_TriggeredModeCloseTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
+                                    if (status_word[3] == '1') // s_TriggeredModeSignalTypes[0] + s_TriggeredModeOpenTimes[0] + s_TriggeredModeCloseTimes[0] + s_TriggeredModeOpenTimeUnits[0] + s_TriggeredModeCloseTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
                                     {
                                         if (_change_flags["TriggeredSignalType1"] == false)
                                             _channel_VMs[0].Shutter_Settings.Get_TriggeredModeSignalType(true);
                                         else
                                             _change_flags["TriggeredSignalType1"] = false;
                                     }
-                                    if (status_temp[2] == '1') // s_TriggeredModeSignalTypes[1] + s_TriggeredModeOpenTimes[1] + s_TriggeredModeCloseTimes[1] + s_TriggeredModeOpenTimeUnits[1] + s_TriggeredModeCloseTimeUnits[1] + s_TriggeredModeFrequencies[1] * s_TriggeredModeDutycycles[1]
+                                    if (status_word[2] == '1') // s_TriggeredModeSignalTypes[1] + s_TriggeredModeOpenTimes[1] + s_TriggeredModeCloseTimes[1] + s_TriggeredModeOpenTimeUnits[1] + s_TriggeredModeCloseTimeUnits[1] + s_TriggeredModeFrequencies[1] * s_TriggeredModeDutycycles[1]
                                     {
                                         if (_change_flags["TriggeredSignalType2"] == false)
                                             _channel_VMs[1].Shutter_Settings.Get_TriggeredModeSignalType(true);
                                         else
                                             _change_flags["TriggeredSignalType2"] = false;
                                     }
-                                    if (status_temp[1] == '1') // s_TriggeredModeOpenTimes[0] + s_TriggeredModeOpenTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
+                                    if (status_word[1] == '1') // s_TriggeredModeOpenTimes[0] + s_TriggeredModeOpenTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
                                     {
                                         if (_channel_VMs[0].Shutter_Settings.TriggeredModeSignalType == 0)
                                         {
@@ -753,7 +753,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["TriggeredDutyCycle1"] = false;
                                         }
                                     }
-                                    if (status_temp[0] == '1') // s_TriggeredModeOpenTimes[1] + s_TriggeredModeOpenTimeUnits[1] + s_TriggeredModeFrequencies[1] + s_TriggeredModeDutycycles[1]
+                                    if (status_word[0] == '1') // s_TriggeredModeOpenTimes[1] + s_TriggeredModeOpenTimeUnits[1] + s_TriggeredModeFrequencies[1] + s_TriggeredModeDutycycles[1]
                                     {
                                         if (_channel_VMs[1].Shutter_Settings.TriggeredModeSignalType == 0)
                                         {
@@ -781,14 +781,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         }
                                     }
                                 }
-                                status_temp = String.Empty;
+                                status_word = String.Empty;
                                 // Characters 0 to 15 form the highest status word. Its bit 0 and
                                 // bit 1 carry the triggered close-time changes that follow on from
                                 // the word before.
-                                status_temp = status.Substring(0, 16);
-                                if (Convert.ToUInt16(status_temp, 2) != 0)
+                                status_word = status.Substring(0, 16);
+                                if (Convert.ToUInt16(status_word, 2) != 0)
                                 {
-                                    if (status_temp[15] == '1') // s_TriggeredModeCloseTimes[0] + s_TriggeredModeCloseTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
+                                    if (status_word[15] == '1') // s_TriggeredModeCloseTimes[0] + s_TriggeredModeCloseTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
                                     {
                                         if (_channel_VMs[0].Shutter_Settings.TriggeredModeSignalType == 0)
                                         {
@@ -815,7 +815,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["TriggeredDutyCycle1"] = false;
                                         }
                                     }
-                                    if (status_temp[14] == '1') // s_TriggeredModeCloseTimes[1] + s_TriggeredModeCloseTimeUnits[1] + s_TriggeredModeFrequencies[1] + s_TriggeredModeDutycycles[1]
+                                    if (status_word[14] == '1') // s_TriggeredModeCloseTimes[1] + s_TriggeredModeCloseTimeUnits[1] + s_TriggeredModeFrequencies[1] + s_TriggeredModeDutycycles[1]
                                     {
                                         if (_channel_VMs[1].Shutter_Settings.TriggeredModeSignalType == 0)
                                         {
@@ -842,28 +842,28 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["TriggeredDutyCycle2"] = false;
                                         }
                                     }
-                                    if (status_temp[13] == '1') // s_TriggeredModeCycleCounts[0]
+                                    if (status_word[13] == '1') // s_TriggeredModeCycleCounts[0]
                                     {
                                         if (_change_flags["TriggeredCycleCount1"] == false)
                                             _channel_VMs[0].Shutter_Settings.Get_TriggeredModeCycleCount(true);
                                         else 
                                             _change_flags["TriggeredCycleCount1"] = false;
                                     }
-                                    if (status_temp[12] == '1') // s_TriggeredModeCycleCounts[1]
+                                    if (status_word[12] == '1') // s_TriggeredModeCycleCounts[1]
                                     {
                                         if (_change_flags["TriggeredCycleCount2"] == false)
                                             _channel_VMs[1].Shutter_Settings.Get_TriggeredModeCycleCount(true);
                                         else 
                                             _change_flags["TriggeredCycleCount2"] = false;
                                     }
-                                    if (status_temp[11] == '1') // s_TriggeredModeTriggerSources[0]
+                                    if (status_word[11] == '1') // s_TriggeredModeTriggerSources[0]
                                     {
                                         if (_change_flags["TriggeredTriggerSource1"] == false)
                                             _channel_VMs[0].Shutter_Settings.Get_TriggeredModeTriggerSource(true);
                                         else
                                             _change_flags["TriggeredTriggerSource1"] = false;
                                     }
-                                    if (status_temp[10] == '1') // s_TriggeredModeTriggerSources[1]
+                                    if (status_word[10] == '1') // s_TriggeredModeTriggerSources[1]
                                     {
                                         if (_change_flags["TriggeredTriggerSource2"] == false)
                                             _channel_VMs[1].Shutter_Settings.Get_TriggeredModeTriggerSource(true);
@@ -872,7 +872,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     // The delay and its unit share one bit and are read in that
                                     // order, each behind its own change flag.
-                                    if (status_temp[9] == '1') // s_TriggeredModeTriggerDelays[0] + s_TriggeredModeTriggerDelayUnits[0]
+                                    if (status_word[9] == '1') // s_TriggeredModeTriggerDelays[0] + s_TriggeredModeTriggerDelayUnits[0]
                                     {
                                         if(_change_flags["TriggeredTriggerDelay1"] == false)
                                             _channel_VMs[0].Shutter_Settings.Get_TriggeredModeTriggerDelay(true);
@@ -884,7 +884,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         else
                                             _change_flags["TriggeredTriggerDelayUnit1"] = false ;
                                     }
-                                    if (status_temp[8] == '1') // s_TriggeredModeTriggerDelays[1] + s_TriggeredModeTriggerDelayUnits[1]
+                                    if (status_word[8] == '1') // s_TriggeredModeTriggerDelays[1] + s_TriggeredModeTriggerDelayUnits[1]
                                     {
                                         if (_change_flags["TriggeredTriggerDelay2"] == false)
                                             _channel_VMs[1].Shutter_Settings.Get_TriggeredModeTriggerDelay(true);
@@ -899,7 +899,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // The I/O trigger bit is shared by all four modes. Only the
                                     // trigger of the current ActiveMode, 0 to 3, is read. Any
                                     // other value reads nothing.
-                                    if (status_temp[7] == '1') // s_ManualChannelIOTriggers[0] + s_ExternalChannelIOTriggers[0] + s_InternalChannelIOTriggers[0] + s_TriggeredChannelIOTriggers[0]
+                                    if (status_word[7] == '1') // s_ManualChannelIOTriggers[0] + s_ExternalChannelIOTriggers[0] + s_InternalChannelIOTriggers[0] + s_TriggeredChannelIOTriggers[0]
                                     {
                                         if (ActiveMode == 0)
                                         {
@@ -933,7 +933,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["TriggeredIOTrigger1"] = false;
                                         }
                                     }
-                                    if (status_temp[6] == '1') // s_ManualChannelIOTriggers[1] + s_ExternalChannelIOTriggers[1] + s_InternalChannelIOTriggers[1] + s_TriggeredChannelIOTriggers[1]
+                                    if (status_word[6] == '1') // s_ManualChannelIOTriggers[1] + s_ExternalChannelIOTriggers[1] + s_InternalChannelIOTriggers[1] + s_TriggeredChannelIOTriggers[1]
                                     {
                                         if (ActiveMode == 0)
                                         {

@@ -277,16 +277,16 @@ namespace Thorlabs.Device.Plugin.ViewModel
             _TLDeviceChannel.NO_CHANNEL, ref local);
             byteValue = Convert.ToByte(local);
             // parse value:
-            bool temp = byteValue == 1;
+            bool interlock_active = byteValue == 1;
             // Before initialization finishes, the value is stored even if it has not changed, so
             // the first read always sets the field.
-            if ((_interlockActive != temp) || !_isInitialized)
+            if ((_interlockActive != interlock_active) || !_isInitialized)
             {
                 // When interlock reporting is turned off, the state is forced to inactive whatever
                 // the device says.
                 if (_enableInterlockState)
                 {
-                    _interlockActive = temp;
+                    _interlockActive = interlock_active;
                 }
                 else
                 {
@@ -304,10 +304,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
             _TLDeviceChannel.NO_CHANNEL, ref local);
             byteValue = Convert.ToByte(local);
             // parse value:
-            bool temp = byteValue == 0 ? false : true;
-            if ((_isShutterControllerArmed != temp) || !_isInitialized)
+            bool unlocked = byteValue != 0;
+            if ((_isShutterControllerArmed != unlocked) || !_isInitialized)
             {
-                _isShutterControllerArmed = temp;
+                _isShutterControllerArmed = unlocked;
                 // notify UI:
                 if (update) { UpdateOnStatePropertyChanged(nameof(IsShutterControllerArmed)); }
             }

@@ -649,9 +649,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             string fullname = saveFileDialog.FileName;
 
                             //
-                            using (System.IO.StreamWriter list_of_registers = new System.IO.StreamWriter(System.IO.File.Create(fullname)))
+                            using (System.IO.StreamWriter writer = new System.IO.StreamWriter(System.IO.File.Create(fullname)))
                             {
-                                list_of_registers.Write(_strExport);
+                                writer.Write(_strExport);
                             }
                         }
                     }

@@ -60,7 +60,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private String _documentationDirBase = String.Empty;
 
         public bool _isInitialized = false;
-        public bool _isInfoRetrived = false;
+        public bool _isInfoRetrieved = false;
 
         private uint device_change_notification_handler_id=0;
         //Start of Locally used Variables
@@ -296,17 +296,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             DateTime dtReferenceTime = DateTime.Now;
             DateTime dtCurrentTime = dtReferenceTime;
-            double dElapsedTimeInSeconds = 0.0;
+            double dElapsedTimeInMs = 0.0;
             do
             {
                 dtCurrentTime = DateTime.Now;
-                // DateTime ticks are 100 ns each, so ticks * 100 / 1,000,000 yields milliseconds
-                // despite the variable name; 10,000 ticks gives 1.0, compared against delay_in_ms.
-                dElapsedTimeInSeconds = (dtCurrentTime.Ticks - dtReferenceTime.Ticks) * 100.0 / 1000000.0;
+                // DateTime ticks are 100 ns each, so ticks * 100 / 1,000,000 yields milliseconds;
+                // 10,000 ticks gives 1.0, compared against delay_in_ms.
+                dElapsedTimeInMs = (dtCurrentTime.Ticks - dtReferenceTime.Ticks) * 100.0 / 1000000.0;
                 // Pumps the dispatcher on every pass so the UI keeps rendering and handling input
                 // while this busy-wait spins on the calling thread.
                 DoEvents();
-            } while (dElapsedTimeInSeconds < delay_in_ms);
+            } while (dElapsedTimeInMs < delay_in_ms);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace Thorlabs.Device.Plugin.ClassesShared.ValueConverters
     [ValueConversion(typeof(string), typeof(string))]
     public class RoundMyNumberConverter : IValueConverter
     {
-        public object Convert(object value, Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
 
             double convertedNumber = 0.0;
@@ -21,7 +21,7 @@ namespace Thorlabs.Device.Plugin.ClassesShared.ValueConverters
             return String.Format("{0:0}%", value);
         }
 
-        public object ConvertBack(object value, Type targetType, object paramater, System.Globalization.CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return value.ToString();
         }

@@ -3,7 +3,7 @@ namespace Thorlabs.Device.Plugin.Localization
     /// <summary>
     /// list of Plugin Localization Keys
     /// </summary>
-    public enum PluginLocalziationKey
+    public enum PluginLocalizationKey
     {
         /// <summary>
         /// Values follow declaration order, so inserting a key renumbers later ones.
