@@ -284,11 +284,10 @@ namespace TL_DeviceSDKCS
                     // when no case matched.
                     ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                 }
-                catch (Exception exp)
+                catch (Exception)
                 {
                     // Every exception, including device errors from ThrowException, is passed on
                     // to the caller; value keeps its old content.
-                    var tempstr = exp.Message;
                     throw;
                 }
                 finally
@@ -385,33 +384,29 @@ namespace TL_DeviceSDKCS
                                 pValue = Marshal.AllocHGlobal(sizeof(float));
                                 bufferValue = BitConverter.GetBytes((float)value);
                             }
-                            catch (Exception exp)
+                            catch (Exception)
                             {
-                                var tempstr = exp.Message;
                             }
                             try
                             {
                                 Marshal.Copy(bufferValue, 0, pValue, bufferValue.Length);
                             }
-                            catch (Exception exp)
+                            catch (Exception)
                             {
-                                var tempstr = exp.Message;
                             }
                             try
                             {
                                 Wrapper.SetParameterValueToDevice(hDev.DeviceHandleRef, hParam.ParamRef, channel_id, pValue, sizeof(float));
                             }
-                            catch (Exception exp)
+                            catch (Exception)
                             {
-                                var tempstr = exp.Message;
                             }
                             try
                             {
                                 Marshal.FreeHGlobal(pValue);
                             }
-                            catch (Exception exp)
+                            catch (Exception)
                             {
-                                var tempstr = exp.Message;
                             }
                             break;
 
@@ -430,11 +425,10 @@ namespace TL_DeviceSDKCS
                     // nothing and only reports a pending device error.
                     ErrorHandler.ThrowException(hDev.DeviceHandleRef, string.Empty);
                 }
-                catch (Exception exp)
+                catch (Exception)
                 {
                     // As with reads, every exception is passed on, so a failed write reaches the
                     // caller.
-                    var tempstr = exp.Message;
                     throw;
                 }
             }

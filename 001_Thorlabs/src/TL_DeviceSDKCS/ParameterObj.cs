@@ -263,11 +263,6 @@ namespace TL_DeviceSDKCS
                             break;
                     }
                 }
-                catch (Exception ex)
-                {
-                    string message = ex.Message;
-                    throw;
-                }
                 finally
                 {
                     // The buffers are freed only after Marshal.Copy has read them into managed

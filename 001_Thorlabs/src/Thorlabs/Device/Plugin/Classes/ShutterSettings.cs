@@ -41,7 +41,7 @@ namespace Thorlabs.Device.Plugin.Classes
                 // "None" in any letter case means no shutter is selected. The duty-cycle and
                 // frequency limits then fall back to 0..100 % and 10 Hz instead of reading the
                 // min/max list.
-                IsShutterSelected = _shutterName.ToLower().Equals("none") ? false : true;
+                IsShutterSelected = !_shutterName.ToLower().Equals("none");
             }
         }
 
@@ -54,7 +54,7 @@ namespace Thorlabs.Device.Plugin.Classes
             get { return _decimalPlace; }
             set 
             {
-                if (_decimalPlace == (int)value)
+                if (_decimalPlace == value)
                 {
                     return;
                 }
@@ -72,7 +72,7 @@ namespace Thorlabs.Device.Plugin.Classes
             get { return _freq_decimalPlace; }
             set
             {
-                if (_freq_decimalPlace == (int)value)
+                if (_freq_decimalPlace == value)
                 {
                     return;
                 }
@@ -108,7 +108,7 @@ namespace Thorlabs.Device.Plugin.Classes
                 SetProperty(ref _activeMode, value);
                 // Only Internal and Triggered modes have editable settings. Any other mode hides
                 // them, and UpdateActiveModeSettings then copies nothing.
-                HasSettings = (_activeMode == _ShutterControlMode.Internal || _activeMode == _ShutterControlMode.Triggered) ? true : false;
+                HasSettings = _activeMode == _ShutterControlMode.Internal || _activeMode == _ShutterControlMode.Triggered;
                 // Switching mode copies that mode's cached device values into the common fields
                 // that the display shows.
                 UpdateActiveModeSettings(isDeviceOpen);
@@ -521,8 +521,7 @@ namespace Thorlabs.Device.Plugin.Classes
                 // Frequency is returned rounded to Freq_DecimalPlace digits, while the setter
                 // compares against the unrounded field. The same value therefore can read back
                 // different from what was set.
-                float freq = (float)Math.Round(_frequency, Freq_DecimalPlace);
-                return freq; 
+                return (float)Math.Round(_frequency, Freq_DecimalPlace);
             }
             set 
             {
@@ -571,8 +570,7 @@ namespace Thorlabs.Device.Plugin.Classes
         {
             // Duty cycle is returned rounded to DecimalPlace digits. With 1 digit, a stored 33.36
             // reads as 33.4.
-            get { float duty_cycle = (float)Math.Round(_dutyCycle, DecimalPlace);
-                return duty_cycle; 
+            get { return (float)Math.Round(_dutyCycle, DecimalPlace);
             }
             set 
             {
@@ -1513,7 +1511,7 @@ namespace Thorlabs.Device.Plugin.Classes
             SignalValue1 = SignalType == 0 ? OpenTime.ToString() + (OpenTimeUnit == 0 ? " ms" : " s") : (Math.Round(Frequency, Freq_DecimalPlace)).ToString(Freq_DecimalStringFormat) + " Hz";
             SignalValue2 = SignalType == 0 ? CloseTime.ToString() + (CloseTimeUnit == 0 ? " ms" : " s" ) : (Math.Round(DutyCycle, DecimalPlace)).ToString(DecimalStringFormat) + " %";
 
-            IsOpenCloseTimeSetup = SignalType == 0 ? true : false;
+            IsOpenCloseTimeSetup = SignalType == 0;
 
         }
 
@@ -2146,7 +2144,6 @@ namespace Thorlabs.Device.Plugin.Classes
                 }
                 catch (Exception ex)
                 {
-                    string exm = ex.Message;
                     _associated_Channel_VM.Main_VM.ErrorHandle("Thorlabs.Device.Plugin.Classes.ShutterSettings; GetChannelParameters()", ex);
                 }
             }
@@ -2191,7 +2188,6 @@ namespace Thorlabs.Device.Plugin.Classes
                 }
                 catch (Exception ex)
                 {
-                    string exm = ex.Message;
                     _associated_Channel_VM.Main_VM.ErrorHandle("Thorlabs.Device.Plugin.Classes.ShutterSettings; GetChannelParameters()", ex);
                 }
             }
@@ -2225,7 +2221,7 @@ namespace Thorlabs.Device.Plugin.Classes
             TriggeredModeTriggerSourceSel = (byte)_triggeredModeTriggerSource;
             TriggeredModeTriggerDelayValue = TriggeredModeTriggerDelay.ToString() + (TriggeredModeTriggerDelayUnit == 0 ? " ms" : " s");
 
-            IsOpenCloseTimeSetup = SignalType == 0 ? true : false;
+            IsOpenCloseTimeSetup = SignalType == 0;
 
         }
 
@@ -2318,7 +2314,6 @@ namespace Thorlabs.Device.Plugin.Classes
             }
             catch (Exception ex)
             {
-                string exm = ex.Message;
                 throw new InvalidOperationException("Exception occurred in UpdateActiveMode(): " + ex.ToString());
             }
         }

@@ -81,8 +81,6 @@ namespace Thorlabs.Device.Plugin.EventHandler
                 Filter = "Xml files (*.xml)|*.xml;" //过滤文件名,只能保存xml类型
             };
 
-            var fileDirectory = string.Empty;
-
             var dialogResult = sfd.ShowDialog();
 
             // Both a null result and false count as cancel and return -1, so no message is shown.
@@ -92,7 +90,7 @@ namespace Thorlabs.Device.Plugin.EventHandler
             }
 
             // 当前用户选择的目录
-            fileDirectory = sfd.FileName.Substring(0, (sfd.FileName.LastIndexOf('\\')));
+            var fileDirectory = sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('\\'));
 
             //判断有没有写入权限
             if (!HasWritePrivilege(fileDirectory))

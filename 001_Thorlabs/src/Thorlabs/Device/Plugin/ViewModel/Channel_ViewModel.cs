@@ -393,7 +393,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             text = text.Substring(0, Math.Max(0, nullIndex));
             // The comma-separated values are passed through unparsed, so ShutterSettings
             // interprets their order and meaning.
-            this.Shutter_Settings.ActiveShutterMinMaxList  = (from x in text.Split(new char[] { ',' }) select x).ToList<string>();
+            this.Shutter_Settings.ActiveShutterMinMaxList  = text.Split(new char[] { ',' }).ToList();
         }
 
         public void Get_SelectedShutterInfo()
@@ -423,15 +423,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 byte ShutterTypeByte = Convert.ToByte(tx.Split(new char[] { '\r' }, 3)[1].Split(new char[] { ':' }, 2)[1].Trim());
                 // Type 0 marks a blade shutter and type 1 a diaphragm shutter. Any other value
                 // clears both flags, which makes ShutterType "n/a".
-                this._isBladeShutterConnected = (ShutterTypeByte == 0) ? true : false;
-                this._isDiaphragmShutterConnected = (ShutterTypeByte == 1) ? true : false;
+                this._isBladeShutterConnected = ShutterTypeByte == 0;
+                this._isDiaphragmShutterConnected = ShutterTypeByte == 1;
                 // MaxShutterFrequency is a byte, so a value above 255 or a non-integer throws
                 // here. The catch then keeps the previous frequency.
                 this.MaxShutterFrequency = Convert.ToByte(tx.Split(new char[] { '\r' }, 3)[2].Split(new char[] { ':' }, 2)[1].Trim());
             }
             catch (Exception e)
             {
-                string msg = e.Message;
                 Main_VM.ErrorHandle("Thorlabs.Device.Plugin.ViewModel.Channel_ViewModel; Get_SelectedShutterInfo()", e);
             }            
         }
@@ -518,9 +517,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 this.Get_ChannelTriggerState( false );
                 Main_VM.wait(20);
             }
-            catch( Exception eek )
+            catch (Exception)
             {
-                string msg = eek.Message;
             }
         }
         #endregion
@@ -543,7 +541,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 Channel_Name = "CH" + this._channel_index.ToString();
                 // Only channel 2 shows the sync setting. Shutter_Settings must exist before the
                 // index is set, which the constructor guarantees.
-                SyncSettingVisible = (value == 2) ? true : false;
+                SyncSettingVisible = value == 2;
                 Shutter_Settings.Channel_Index = this._channel_index;
             }
         }
@@ -619,9 +617,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 Shutter_Settings.ActiveMode = _activeMode;
                 // The settings panel is hidden in Manual and External modes and shown in Internal
                 // and Triggered modes.
-                ShutterSettingsViewVisible = (ActiveMode == _ShutterControlMode.Manual || ActiveMode == _ShutterControlMode.External) ? false : true;
-                TriggerInfoVisible = (ActiveMode == _ShutterControlMode.Triggered) ? true : false;
-                SyncInfoViewVisible = (Main_VM.SyncEnabledState && Channel_Index == 2) ? true : false;
+                ShutterSettingsViewVisible = !(ActiveMode == _ShutterControlMode.Manual || ActiveMode == _ShutterControlMode.External);
+                TriggerInfoVisible = ActiveMode == _ShutterControlMode.Triggered;
+                SyncInfoViewVisible = Main_VM.SyncEnabledState && Channel_Index == 2;
 
                 Update_ChannelEnableState(); 
                 Update_ShutterState();             

@@ -38,7 +38,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 SetProperty(ref _profile_name, value);
 
                 // set allocated
-                this.IsAllocated = _profile_name.Equals("(Empty)") ? false : true;
+                this.IsAllocated = !_profile_name.Equals("(Empty)");
                 // Keeps IsDeletable in step with the new name even when IsAllocated did not
                 // change.
                 this.IsDeletable = check_deletable();

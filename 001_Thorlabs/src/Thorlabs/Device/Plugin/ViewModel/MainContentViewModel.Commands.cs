@@ -218,7 +218,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                             // The comparison ignores case, so a device that changes the case of
                             // the name still counts as a match.
-                            nameConfirmed = profileName.ToLower().Equals(storeToDeviceWindow.ConfigurationName.ToLower()) ? true : false;
+                            nameConfirmed = profileName.ToLower().Equals(storeToDeviceWindow.ConfigurationName.ToLower());
                             if (!nameConfirmed)
                                 ++attempts;
                             wait(20);
@@ -898,9 +898,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         }
 
                         str = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
-                        string aFriendlyName = str.Split(new char[] { '\0' }, 2)[0];
-
-                        _friendlyName = aFriendlyName;
+                        _friendlyName = str.Split(new char[] { '\0' }, 2)[0];
                         OnPropertyChanged("FriendlyName");
                     }
                 }

@@ -344,8 +344,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // exactly the shape that deserialisation produces.
             if (bCreate == true)
             {
-                FileStream fileStream = null;
-                fileStream = new FileStream(AppConfigFilePath, System.IO.FileMode.Open);
+                FileStream fileStream = new FileStream(AppConfigFilePath, System.IO.FileMode.Open);
                 SC30_Config = (SC30_Configuration)serializer.Deserialize(fileStream);
                 fileStream.Close();
                 create_user_settings_VMs();

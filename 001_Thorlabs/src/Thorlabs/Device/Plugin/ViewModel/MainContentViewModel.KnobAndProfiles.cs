@@ -75,7 +75,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             DeviceService.GetParameterValueFromDevice(_sc30_DeviceDataService._hDevice, _hKnobLEDEnable, _TLDeviceChannel.NO_CHANNEL, ref obj_val);
             byteValue = Convert.ToByte(obj_val);
             // Only 1 counts as enabled. Any other byte reads as disabled.
-            var value = byteValue == 1 ? true : false;
+            var value = byteValue == 1;
 
             // Before initialisation finishes, the notification is raised even if the value is
             // unchanged, so bindings show the first device values.
@@ -91,7 +91,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             object obj_val = byteValue;
             DeviceService.GetParameterValueFromDevice(_sc30_DeviceDataService._hDevice, _hKnobDimmingEnable, _TLDeviceChannel.NO_CHANNEL, ref obj_val);
             byteValue = Convert.ToByte(obj_val);
-            var value = byteValue == 1 ? true : false;
+            var value = byteValue == 1;
 
             if (_knobDimmingEnable != value || _isInitialized == false)
             {
@@ -513,7 +513,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     {
                         _deviceProfileVMs[ActiveProfileIndex - 1].IsActive = false;
                     }
-                    ActiveProfileIndex = Convert.ToByte(index);
+                    ActiveProfileIndex = index;
                     ActiveProfileName = profile_name;
 
                     // Index 0 means no profile is active, so no slot is marked.
@@ -526,7 +526,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     // A parse failure leaves the previous active index, name and marking as they
                     // were, and is reported.
-                    string err_str = ex.ToString();
                     ErrorHandle("Thorlabs.Device.Plugin.ViewModel.MainContentViewModel; Get_ActiveProfile()", ex);
                 }
             }
@@ -612,7 +611,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     }
 
                     // Check the changing if effective
-                    is_set_succeeded = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length).Split('\0')[0].ToLower().Equals(profile_name.ToLower()) ? true : false;
+                    is_set_succeeded = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length).Split('\0')[0].ToLower().Equals(profile_name.ToLower());
                 }
                 catch (Exception ex)
                 {
@@ -832,7 +831,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                             // The clear counts as done only when the slot reads "-----". Any other
                             // name keeps the loop polling every 20 ms, up to the limit.
-                            is_cleared = profile_name.Equals("-----") ? true : false;
+                            is_cleared = profile_name.Equals("-----");
 
                             if (is_cleared)
                             {

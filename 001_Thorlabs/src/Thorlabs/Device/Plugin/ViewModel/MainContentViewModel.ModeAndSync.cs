@@ -74,7 +74,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             byteValue = Convert.ToByte(v);
             // The device reports the interlock as a byte. Only 1 counts as enabled, and any other
             // value counts as disabled.
-            var newEnableInterlockState = byteValue == 1 ? true : false;
+            var newEnableInterlockState = byteValue == 1;
             if ((_enableInterlockState != newEnableInterlockState) || !_isInitialized)
             {
                 _enableInterlockState = newEnableInterlockState;
@@ -213,11 +213,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
             }
             // Only sync mode value 2 counts as delayed sync. Every other value clears
             // IsDelayedSync.
-            IsDelayedSync = _syncModeSel == 2 ? true : false;
+            IsDelayedSync = _syncModeSel == 2;
             // The delay text is rounded to Decimal_Place digits. Unit code 0 shows as " ms" and
             // any other code shows as " s". For example, 12.3456 with Decimal_Place 2 and unit 0
             // gives "12.35 ms".
-            SyncDelayValueString = Math.Round((double)_syncDelay, Decimal_Place).ToString() + (_syncDelayUnitSel == 0 ? " ms" : " s");
+            SyncDelayValueString = Math.Round(_syncDelay, Decimal_Place) + (_syncDelayUnitSel == 0 ? " ms" : " s");
             OnPropertyChanged("SyncModeSel");
             OnPropertyChanged("SyncDelay");
             OnPropertyChanged("SyncDelayMax");

@@ -306,13 +306,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                         // Shutter state is applied straight from the status bits,
                                         // with no change-flag check, so it always follows the
                                         // device.
-                                        _channel_VMs[0].ShutterState = (status_word[7] == '1' ? true : false);
+                                        _channel_VMs[0].ShutterState = status_word[7] == '1';
                                     }
                                     // Bit 7 is the change bit for channel 2. Its open state is bit
                                     // 9, at character 6.
                                     if (status_word[8] == '1') // s_IsShutterOpen[1]
                                     {
-                                        _channel_VMs[1].ShutterState = (status_word[6] == '1' ? true : false);
+                                        _channel_VMs[1].ShutterState = status_word[6] == '1';
                                     }
                                     if (status_word[15] == '1') // s_SelectedActiveMode
                                     {

@@ -329,7 +329,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 // Only the channel with index 2 shows the sync panel, and only while sync is
                 // enabled; every other channel is hidden.
-                channelVM.SyncInfoViewVisible = (this._syncEnabledState == true && channelVM.Channel_Index == 2) ? true : false;
+                channelVM.SyncInfoViewVisible = this._syncEnabledState == true && channelVM.Channel_Index == 2;
             }
             // Update the sync button tooltip
             this.SyncButtonToolTip = this._syncEnabledState == true ? "Switch to disable sync mode" : "Switch to enable sync mode";
@@ -344,7 +344,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             TL_DeviceSDKCS.DeviceService.GetParameterValueFromDevice(this._sc30_DeviceDataService._hDevice, this._hSyncEnabledState, TL_DeviceSDKCS._TLDeviceChannel.NO_CHANNEL, ref val);
             this.byteValue = Convert.ToByte(val);
             // Any nonzero byte counts as enabled, e.g. 1 or 255 both give true.
-            bool state = (this.byteValue == 0) ? false : true;
+            bool state = this.byteValue != 0;
             // If the value has changed or first time, update
             if (this._syncEnabledState != state || !this._isInitialized)
             {
@@ -367,7 +367,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 this._syncModeSel = this._manualSyncModeSel;
             }
             // Only mode 2 marks the sync as delayed; 0, 1 and any other value clear it.
-            this.IsDelayedSync = (_syncModeSel == 2) ? true : false;
+            this.IsDelayedSync = _syncModeSel == 2;
             this.OnPropertyChanged("SyncModeSel"); // notify the top level VM for specific information changed
         }
         /// <summary>
@@ -494,7 +494,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // _syncModeSel, so the last one updated is what the view shows.
                 this._syncModeSel = this._externalSyncModeSel;
             }
-            this.IsDelayedSync = (_syncModeSel == 2) ? true : false;
+            this.IsDelayedSync = _syncModeSel == 2;
             this.OnPropertyChanged("SyncModeSel"); // notify the top level VM for specific information changed
         }
         /// <summary>
@@ -609,7 +609,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 this._syncModeSel = this._internalSyncModeSel;
             }
-            this.IsDelayedSync = (_syncModeSel == 2) ? true : false;
+            this.IsDelayedSync = _syncModeSel == 2;
             this.OnPropertyChanged("SyncModeSel"); // notify the top level VM for specific information changed
         }
         /// <summary>
@@ -740,7 +740,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 this._syncModeSel = this._triggeredSyncModeSel;
             }
-            this.IsDelayedSync = (_syncModeSel == 2) ? true : false;
+            this.IsDelayedSync = _syncModeSel == 2;
             this.OnPropertyChanged("SyncModeSel"); // notify the top level VM for specific information changed
         }
         /// <summary>

@@ -379,8 +379,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // update HasTwoShutters and HasActiveShutterSelected
             if (channel_index == 0)
             {
-                HasTwoShutters = Channel_VMs[0].IsShutterSelected && Channel_VMs[1].IsShutterSelected ? true : false;
-                HasActiveShutterSelected = Channel_VMs[0].IsShutterSelected || Channel_VMs[1].IsShutterSelected ? true : false;
+                HasTwoShutters = Channel_VMs[0].IsShutterSelected && Channel_VMs[1].IsShutterSelected;
+                HasActiveShutterSelected = Channel_VMs[0].IsShutterSelected || Channel_VMs[1].IsShutterSelected;
                 // With no shutter selected, the tooltip is replaced; otherwise the current tooltip
                 // is kept.
                 ArmButtonTooltip = HasActiveShutterSelected ? ArmButtonTooltip : "No shutter selected";
@@ -392,7 +392,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             // known state.
             _isCH1_Running = channel_index == 1 ? isShutterRunning : _isCH1_Running;
             _isCH2_Running = channel_index == 2 ? isShutterRunning : _isCH2_Running;
-            IsShutterControllerRunning = _isCH1_Running || _isCH2_Running ? true : false;
+            IsShutterControllerRunning = _isCH1_Running || _isCH2_Running;
             SyncSettingsButtonToolTip = IsShutterControllerRunning ? "Sync Settings\nDisabled while CH1/CH2 is running" : "Sync Settings";
             // While either channel runs, the running message takes priority over the sync on/off
             // hint.

@@ -143,8 +143,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             try
             {
-                UserSetting_ViewModel userSetting = null as UserSetting_ViewModel;
-                userSetting = parameter as UserSetting_ViewModel;
+                UserSetting_ViewModel userSetting = parameter as UserSetting_ViewModel;
                 if (userSetting == null) return;
 
                 //detect enable
@@ -153,8 +152,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // EnableChannel set. This assumes Channel_VMs holds at least two entries.
                 for (int ch = 1; ch <= 2; ch++)
                 {
-                    bool b_EnableChannel = Channel_VMs[ch - 1].EnableChannel;
-                    if (b_EnableChannel)
+                    if (Channel_VMs[ch - 1].EnableChannel)
                     {
                         bactive = true;
                     }
@@ -166,7 +164,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     // setting asks for it. Answering No leaves every setting unchanged.
                     if (SC30_Config.ApplicationSettings.ShowWarningBeforeLoadingProfile)
                     {
-                        var result = MessageBox.Show((string)"One or more shutters are enabled. Loading new user settings may change the shutter state. \n\nDo you want to continue?", (string)"Warning", MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                        var result = MessageBox.Show("One or more shutters are enabled. Loading new user settings may change the shutter state. \n\nDo you want to continue?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Warning);
                         if (result == MessageBoxResult.No)
                         {
                             return;
@@ -345,8 +343,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             try
             {
-                UserSetting_ViewModel userSetting = null as UserSetting_ViewModel;
-                userSetting = parameter as UserSetting_ViewModel;
+                UserSetting_ViewModel userSetting = parameter as UserSetting_ViewModel;
                 if (userSetting == null) return;
                 
                 userSetting.Model.IsAllocated = false;
@@ -389,8 +386,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             try
             {
-                UserSetting_ViewModel userSetting = null as UserSetting_ViewModel;
-                userSetting = parameter as UserSetting_ViewModel;
+                UserSetting_ViewModel userSetting = parameter as UserSetting_ViewModel;
                 if (userSetting == null) return;
                 
                 //
@@ -710,8 +706,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             try
             {
-                DeviceProfile_ViewModel deviceProfile_ViewModel = null as DeviceProfile_ViewModel;
-                deviceProfile_ViewModel = parameter as DeviceProfile_ViewModel;
+                DeviceProfile_ViewModel deviceProfile_ViewModel = parameter as DeviceProfile_ViewModel;
                 if (deviceProfile_ViewModel == null) return;
                 //
                 ClearProfile = deviceProfile_ViewModel.ProfileIndex;

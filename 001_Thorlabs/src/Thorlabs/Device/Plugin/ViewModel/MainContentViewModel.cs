@@ -398,8 +398,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 OnPropertyChanged("SystemFaults");
                 // The lists were cleared just above, so both flags normally end up true here.
-                this.IsStatusListEmpty = this.StatusList.Count > 0 ? false : true;
-                this.IsStatusListEmpty_Popup = this.StatusList_Popup.Count > 0 ? false : true;
+                this.IsStatusListEmpty = this.StatusList.Count == 0;
+                this.IsStatusListEmpty_Popup = this.StatusList_Popup.Count == 0;
             }
             catch (Exception ex) //HandleError
             {
