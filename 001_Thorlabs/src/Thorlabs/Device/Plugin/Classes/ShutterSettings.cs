@@ -2113,77 +2113,77 @@ namespace Thorlabs.Device.Plugin.Classes
         /// </summary>
         public void GetChannelParameters(byte active_mode)
         {
-            if (active_mode == 2)
+            if (active_mode == (byte)_ShutterControlMode.Internal)
             {
 
                 try
                 {
                     Get_InternalModeSignalType(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_InternalModeFrequency(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_InternalModeDutycycle(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_InternalModeOpenTime(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_InternalModeOpenTimeUnit(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_InternalModeCloseTime(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_InternalModeCloseTimeUnit(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_InternalModeCycleCount(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
                 }
                 catch (Exception ex)
                 {
                     _associated_Channel_VM.Main_VM.ErrorHandle("Thorlabs.Device.Plugin.Classes.ShutterSettings; GetChannelParameters()", ex);
                 }
             }
-            else if (active_mode == 3)
+            else if (active_mode == (byte)_ShutterControlMode.Triggered)
             {
 
                 try
                 {
                     Get_TriggeredModeSignalType(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeFrequency(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeDutycycle(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeOpenTime(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeOpenTimeUnit(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeCloseTime(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeCloseTimeUnit(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeCycleCount(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeTriggerSource(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeTriggerDelay(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                     Get_TriggeredModeTriggerDelayUnit(false);
-                    _associated_Channel_VM.Main_VM.wait(20.0);
+                    _associated_Channel_VM.Main_VM.wait(Constants_System.WAIT_TIME);
 
                 }
                 catch (Exception ex)

@@ -511,11 +511,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // The 20 ms pauses space out consecutive device queries. The catch drops any
                 // failure, so a failed read leaves the earlier values in place without reporting
                 // it.
-                Main_VM.wait(20);
+                Main_VM.wait(Constants_System.WAIT_TIME);
                 this.Get_ChannelShutterState( false );
-                Main_VM.wait(20);
+                Main_VM.wait(Constants_System.WAIT_TIME);
                 this.Get_ChannelTriggerState( false );
-                Main_VM.wait(20);
+                Main_VM.wait(Constants_System.WAIT_TIME);
             }
             catch (Exception)
             {
@@ -803,7 +803,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // The trigger is a pulse: write the value, wait 20 ms, then reset it to 0.
                         // The reset also lets the equality check in this setter accept the next
                         // trigger of 1.
-                        Main_VM.wait(20);
+                        Main_VM.wait(Constants_System.WAIT_TIME);
                         // Resetting the field before the second write means a failed reset still
                         // leaves the property at 0 locally.
                         this._channelSoftwareTrigger = 0;

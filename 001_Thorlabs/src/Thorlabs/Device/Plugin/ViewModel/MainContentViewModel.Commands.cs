@@ -137,7 +137,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         if (!existed)
                         {
                             SetProfileNameForSaveOp(storeToDeviceWindow.ConfigurationName);
-                            ProfileOp1 = 1;
+                            ProfileOp1 = (byte)_ProfileOperation.Save;
                         }
                         else
                             SetProfileName(storeToDeviceWindow.ConfigurationName, 1);
@@ -147,7 +147,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         if (!existed)
                         {
                             SetProfileNameForSaveOp(storeToDeviceWindow.ConfigurationName);
-                            ProfileOp2 = 1;
+                            ProfileOp2 = (byte)_ProfileOperation.Save;
                         }
                         else
                             SetProfileName(storeToDeviceWindow.ConfigurationName, 2);
@@ -157,7 +157,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         if (!existed)
                         {
                             SetProfileNameForSaveOp(storeToDeviceWindow.ConfigurationName);
-                            ProfileOp3 = 1;
+                            ProfileOp3 = (byte)_ProfileOperation.Save;
                         }
                         else
                             SetProfileName(storeToDeviceWindow.ConfigurationName, 3);
@@ -167,7 +167,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         if (!existed)
                         {
                             SetProfileNameForSaveOp(storeToDeviceWindow.ConfigurationName);
-                            ProfileOp4 = 1;
+                            ProfileOp4 = (byte)_ProfileOperation.Save;
                         }
                         else
                             SetProfileName(storeToDeviceWindow.ConfigurationName, 4);
@@ -177,7 +177,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         if (!existed)
                         {
                             SetProfileNameForSaveOp(storeToDeviceWindow.ConfigurationName);
-                            ProfileOp5 = 1;
+                            ProfileOp5 = (byte)_ProfileOperation.Save;
                         }
                         else
                             SetProfileName(storeToDeviceWindow.ConfigurationName, 5);
@@ -221,7 +221,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             nameConfirmed = profileName.ToLower().Equals(storeToDeviceWindow.ConfigurationName.ToLower());
                             if (!nameConfirmed)
                                 ++attempts;
-                            wait(20);
+                            wait(Constants_System.WAIT_TIME);
                         }
                         catch (Exception ex)
                         {
@@ -838,7 +838,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         OnPropertyChanged("SerialNumber");
                     }
                     // Consecutive device reads are spaced 20 ms apart.
-                    wait(20);
+                    wait(Constants_System.WAIT_TIME);
 
                     //Get Firmware version
                     if (_hFirmwareVer != null)
@@ -880,7 +880,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         OnPropertyChanged("FirmwareVersion");
                         OnPropertyChanged("DisplayVersion");
                     }
-                    wait(20);
+                    wait(Constants_System.WAIT_TIME);
 
                     //Get FriendlyName
                     if (_hFriendlyName != null)
@@ -1030,10 +1030,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private void GetDisplaySettings()
         {
             Get_DblTapTimeout();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
 
             Get_EnableDisplayingParameters();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
         }
         
         private void UpdateOnDisplayPropertyChanged(string prop_name)

@@ -130,7 +130,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             foreach (var channel_VM in Channel_VMs)     //For loop is used instead of Forall to keep the order of execution
             {
                 channel_VM.Get_TypeShutterConnected();
-                this.wait(20);
+                this.wait(Constants_System.WAIT_TIME);
             }
         }
 
@@ -144,7 +144,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             Channel_VMs[ch_idx].Validate_AssignedShutter();
             Channel_VMs[ch_idx].Update_SelectedShutterInfo();
             Channel_VMs[ch_idx].Get_ShutterError(false);
-            this.wait(20);
+            this.wait(Constants_System.WAIT_TIME);
         }
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 userSetting.IsAllocated = bCreate ? false : UserSetting_VMs[i].Model.IsAllocated;
                 userSetting.ActiveMode = bCreate ? _ShutterControlMode.Manual : UserSetting_VMs[i].Model.ActiveMode;
 
-                for (int ch = 1; ch <= 2; ch++)
+                for (int ch = 1; ch <= Constants_System.TOTAL_CHANNELS; ch++)
                 {
                     // Channel entries start from defaults and are copied field by field from the
                     // preset; only the fields listed here are carried into the file.
@@ -393,7 +393,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 if (item.Model.IsAllocated)
                 {
-                    for (int ch = 0; ch < 2; ch++)
+                    for (int ch = 0; ch < Constants_System.TOTAL_CHANNELS; ch++)
                     {
                         // The preset-level mode is pushed into both channel settings so that
                         // UpdateActiveModeSettings works on the right mode.
@@ -480,13 +480,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // validated against them.
                         this.getShutters(0);
                         this.getShutters(1);
-                        this.getActiveStatesAndSettings(0);
-                        this.getActiveStatesAndSettings(1);
-                        this.getActiveStatesAndSettings(2);
-                        this.getActiveStatesAndSettings(3);
+                        this.getActiveStatesAndSettings((byte)_ShutterControlMode.Manual);
+                        this.getActiveStatesAndSettings((byte)_ShutterControlMode.External);
+                        this.getActiveStatesAndSettings((byte)_ShutterControlMode.Internal);
+                        this.getActiveStatesAndSettings((byte)_ShutterControlMode.Triggered);
                         this.GetSystemState();
                         this.Get_ActiveMode(true);
-                        this.wait(20);
+                        this.wait(Constants_System.WAIT_TIME);
                         foreach (var channel_VM in Channel_VMs)     //For loop is used instead of Forall to keep the order of execution
                         {
                             // Channels are marked initialised only after every read is done, so

@@ -160,17 +160,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private void GetKnobSettings()
         {
             Get_KnobLEDEnable();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
             Get_KnobDimmingEnable();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
             Get_KnobTimeout();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
             Get_KnobDimmingTimeout();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
             Get_KnobBrightnessPercent();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
             Get_KnobDimmingBrightnessPercent();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
         }
 
         /// <summary>
@@ -467,12 +467,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     _deviceProfileVMs[profile_idx - 1].CB_Foreground = (SolidColorBrush)Application.Current.Resources["ReadOnlyBorderBrushKey"];
                 }
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
             }
             // The active profile is read after the names so the active flag lands on freshly named
             // entries.
             Get_ActiveProfile();
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
         }
 
         private void Get_ActiveProfile()
@@ -592,7 +592,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         Marshal.Copy(buffer, 0, ptr, buffer.Length);
                         // Set profile name
                         DeviceService.SetArrayDataToDevice(_sc30_DeviceDataService._hDevice, _hProfileName, (_TLDeviceChannel)profile_idx, ptr);
-                        wait(20);
+                        wait(Constants_System.WAIT_TIME);
 
                         // Only the bytes that held the name are cleared. The rest of the buffer is
                         // already zero, so the read-back starts from an all-zero buffer.
@@ -699,7 +699,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     // Only value 1 marks a profile change. Other values are sent to the slot's
                     // channel without setting the flag.
-                    if (value == 1)
+                    if (value == (byte)_ProfileOperation.Save)
                     {
                         _change_flags["ProfileOp"] = true;
                     }
@@ -717,7 +717,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
                 {
-                    if (value == 1)
+                    if (value == (byte)_ProfileOperation.Save)
                     {
                         _change_flags["ProfileOp"] = true;
                     }
@@ -735,7 +735,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
                 {
-                    if (value == 1)
+                    if (value == (byte)_ProfileOperation.Save)
                     {
                         _change_flags["ProfileOp"] = true;
                     }
@@ -753,7 +753,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
                 {
-                    if (value == 1)
+                    if (value == (byte)_ProfileOperation.Save)
                     {
                         _change_flags["ProfileOp"] = true;
                     }
@@ -771,7 +771,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             {
                 Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
                 {
-                    if (value == 1)
+                    if (value == (byte)_ProfileOperation.Save)
                     {
                         _change_flags["ProfileOp"] = true;
                     }
@@ -799,7 +799,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     // The clear is sent once. The loop below only polls the slot name until the
                     // device reports it as unused, at most 20 times.
                     DeviceService.SetParameterValueToDevice(_sc30_DeviceDataService._hDevice, _hClearProfile, _TLDeviceChannel.NO_CHANNEL, ref obj_val);
-                    wait(20);
+                    wait(Constants_System.WAIT_TIME);
 
                     while (!is_cleared && attempts++ < 20)
                     {
@@ -848,7 +848,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     _deviceProfileVMs[profile_idx - 1].CB_Foreground = (SolidColorBrush)Application.Current.Resources["ReadOnlyBorderBrushKey"];
                                 }
                             }
-                            wait(20);
+                            wait(Constants_System.WAIT_TIME);
                         }
                         catch (Exception ex)
                         {

@@ -106,71 +106,71 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private void GetSystemSettings(byte active_mode)
         {
             Get_SyncEnabledState(false);
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
 
-            if (active_mode == 0)
+            if (active_mode == (byte)_ShutterControlMode.Manual)
             {
                 Get_ManualSyncMode(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ManualSyncDelay(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ManualSyncDelayMax(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ManualSyncDelayUnit(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ManualIOTrigger1(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ManualIOTrigger2(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
             }
-            else if (active_mode == 1)
+            else if (active_mode == (byte)_ShutterControlMode.External)
             {
                 Get_ExternalSyncMode(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ExternalSyncDelay(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ExternalSyncDelayMax(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ExternalSyncDelayUnit(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ExternalIOTrigger1(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_ExternalIOTrigger2(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
             }
-            else if (active_mode == 2)
+            else if (active_mode == (byte)_ShutterControlMode.Internal)
             {
                 Get_InternalSyncMode(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_InternalSyncDelay(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_InternalSyncDelayMax(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_InternalSyncDelayUnit(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_InternalIOTrigger1(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_InternalIOTrigger2(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
             }
             else
             {
                 Get_TriggeredSyncMode(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_TriggeredSyncDelay(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_TriggeredSyncDelayMax(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_TriggeredSyncDelayUnit(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_TriggeredIOTrigger1(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
                 Get_TriggeredIOTrigger2(false);
-                wait(20);
+                wait(Constants_System.WAIT_TIME);
             }
 
             Get_EnableInterlockState(false);
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
             // Get_PollingInterval takes no update flag. It always raises its notification when the
             // value changes or before initialization.
             Get_PollingInterval();
@@ -180,9 +180,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             // If ActiveMode is outside 0–3, the shared fields keep their previous values. The
             // display text is still rebuilt from them.
-            switch (ActiveMode)
+            switch ((_ShutterControlMode)ActiveMode)
             {
-                case 0:
+                case _ShutterControlMode.Manual:
                     // The shared Sync* fields are filled from the fields of the active mode. They
                     // are written straight to the backing fields so that the setters do not push
                     // the values back to the device. The change notifications below then refresh
@@ -192,19 +192,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     _syncDelayMax = _manualSyncDelayMax;
                     _syncDelayUnitSel = _manualSyncDelayUnit;
                     break;
-                case 1:
+                case _ShutterControlMode.External:
                     _syncModeSel = _externalSyncModeSel;
                     _syncDelay = _externalSyncDelay;
                     _syncDelayMax = _externalSyncDelayMax;
                     _syncDelayUnitSel = _externalSyncDelayUnit;
                     break;
-                case 2:
+                case _ShutterControlMode.Internal:
                     _syncModeSel = _internalSyncModeSel;
                     _syncDelay = _internalSyncDelay;
                     _syncDelayMax = _internalSyncDelayMax;
                     _syncDelayUnitSel = _internalSyncDelayUnit;
                     break;
-                case 3:
+                case _ShutterControlMode.Triggered:
                     _syncModeSel = _triggeredSyncModeSel;
                     _syncDelay = _triggeredSyncDelay;
                     _syncDelayMax = _triggeredSyncDelayMax;
@@ -229,18 +229,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             byte io_value = 0;
 
-            switch (ActiveMode)
+            switch ((_ShutterControlMode)ActiveMode)
             {
-                case 0:
+                case _ShutterControlMode.Manual:
                     io_value = _manualIOTrigger1;
                     break;
-                case 1:
+                case _ShutterControlMode.External:
                     io_value = _externalIOTrigger1;
                     break;
-                case 2:
+                case _ShutterControlMode.Internal:
                     io_value = _internalIOTrigger1;
                     break;
-                case 3:
+                case _ShutterControlMode.Triggered:
                     io_value = _triggeredIOTrigger1;
                     break;
             }
@@ -256,18 +256,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
             OnPropertyChanged("IO1_TypeSel");
             OnPropertyChanged("IO1_OutputSel");
 
-            switch (ActiveMode)
+            switch ((_ShutterControlMode)ActiveMode)
             {
-                case 0:
+                case _ShutterControlMode.Manual:
                     io_value = _manualIOTrigger2;
                     break;
-                case 1:
+                case _ShutterControlMode.External:
                     io_value = _externalIOTrigger2;
                     break;
-                case 2:
+                case _ShutterControlMode.Internal:
                     io_value = _internalIOTrigger2;
                     break;
-                case 3:
+                case _ShutterControlMode.Triggered:
                     io_value = _triggeredIOTrigger2;
                     break;
             }
@@ -422,19 +422,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // The shared selection is forwarded to the property of the active mode, and that
                 // property does the device write. Any ActiveMode above 2 goes to Triggered,
                 // matching the else branch in GetSystemSettings.
-                switch (ActiveMode)
+                switch ((_ShutterControlMode)ActiveMode)
                 {
-                    case 0:
+                    case _ShutterControlMode.Manual:
                         ManualSyncModeSel = value;
                         break;
-                    case 1:
+                    case _ShutterControlMode.External:
                         ExternalSyncModeSel = value;
                         break;
-                    case 2:
+                    case _ShutterControlMode.Internal:
                         InternalSyncModeSel = value;
                         break;
                     default:
-                    case 3:
+                    case _ShutterControlMode.Triggered:
                         TriggeredSyncModeSel = value;
                         break;
                 }
@@ -473,19 +473,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 this._syncDelay = value;
                 // This forwards the delay to the active mode in the same way as SyncModeSel. A
                 // value equal to the cached shared delay is dropped before it is forwarded.
-                switch (ActiveMode)
+                switch ((_ShutterControlMode)ActiveMode)
                 {
-                    case 0:
+                    case _ShutterControlMode.Manual:
                         ManualSyncDelay = value;
                         break;
-                    case 1:
+                    case _ShutterControlMode.External:
                         ExternalSyncDelay = value;
                         break;
-                    case 2:
+                    case _ShutterControlMode.Internal:
                         InternalSyncDelay = value;
                         break;
                     default:
-                    case 3:
+                    case _ShutterControlMode.Triggered:
                         TriggeredSyncDelay = value;
                         break;
                 }
@@ -510,19 +510,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     return;
                 this._syncDelayUnitSel = value;
                 // This forwards the unit to the active mode in the same way as SyncModeSel.
-                switch (ActiveMode)
+                switch ((_ShutterControlMode)ActiveMode)
                 {
-                    case 0:
+                    case _ShutterControlMode.Manual:
                         ManualSyncDelayUnit = value;
                         break;
-                    case 1:
+                    case _ShutterControlMode.External:
                         ExternalSyncDelayUnit = value;
                         break;
-                    case 2:
+                    case _ShutterControlMode.Internal:
                         InternalSyncDelayUnit = value;
                         break;
                     default:
-                    case 3:
+                    case _ShutterControlMode.Triggered:
                         TriggeredSyncDelayUnit = value;
                         break;
                 }
@@ -559,19 +559,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 // An ActiveMode outside 0–2 writes to the Triggered trigger, as the other
                 // forwarding setters do.
-                switch (ActiveMode)
+                switch ((_ShutterControlMode)ActiveMode)
                 {
-                    case 0:
+                    case _ShutterControlMode.Manual:
                         ManualIOTrigger1 = value_to_send;
                         break;
-                    case 1:
+                    case _ShutterControlMode.External:
                         ExternalIOTrigger1 = value_to_send;
                         break;
-                    case 2:
+                    case _ShutterControlMode.Internal:
                         InternalIOTrigger1 = value_to_send;
                         break;
                     default:
-                    case 3:
+                    case _ShutterControlMode.Triggered:
                         TriggeredIOTrigger1 = value_to_send;
                         break;
                 }
@@ -588,22 +588,22 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     return;
                 this._io1_OutputSel = value;
 
-                switch (ActiveMode)
+                switch ((_ShutterControlMode)ActiveMode)
                 {
-                    case 0:
+                    case _ShutterControlMode.Manual:
                         // Choosing an output always encodes as 2 plus the selection, whatever
                         // IO1_TypeSel currently is. That implies the Output type, though
                         // _io1_TypeSel itself is not changed here.
                         ManualIOTrigger1 = (byte)(2 + value);
                         break;
-                    case 1:
+                    case _ShutterControlMode.External:
                         ExternalIOTrigger1 = (byte)(2 + value);
                         break;
-                    case 2:
+                    case _ShutterControlMode.Internal:
                         InternalIOTrigger1 = (byte)(2 + value);
                         break;
                     default:
-                    case 3:
+                    case _ShutterControlMode.Triggered:
                         TriggeredIOTrigger1 = (byte)(2 + value);
                         break;
                 }
@@ -627,19 +627,19 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 else
                     value_to_send = (byte)(2 + _io2_OutputSel);
 
-                switch (ActiveMode)
+                switch ((_ShutterControlMode)ActiveMode)
                 {
-                    case 0:
+                    case _ShutterControlMode.Manual:
                         ManualIOTrigger2 = value_to_send;
                         break;
-                    case 1:
+                    case _ShutterControlMode.External:
                         ExternalIOTrigger2 = value_to_send;
                         break;
-                    case 2:
+                    case _ShutterControlMode.Internal:
                         InternalIOTrigger2 = value_to_send;
                         break;
                     default:
-                    case 3:
+                    case _ShutterControlMode.Triggered:
                         TriggeredIOTrigger2 = value_to_send;
                         break;
                 }
@@ -655,21 +655,21 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     return;
                 this._io2_OutputSel = value;
 
-                switch (ActiveMode)
+                switch ((_ShutterControlMode)ActiveMode)
                 {
-                    case 0:
+                    case _ShutterControlMode.Manual:
                         // This uses the same encoding as IO1_OutputSel: the code sent is 2 plus
                         // the selection.
                         ManualIOTrigger2 = (byte)(2 + value);
                         break;
-                    case 1:
+                    case _ShutterControlMode.External:
                         ExternalIOTrigger2 = (byte)(2 + value);
                         break;
-                    case 2:
+                    case _ShutterControlMode.Internal:
                         InternalIOTrigger2 = (byte)(2 + value);
                         break;
                     default:
-                    case 3:
+                    case _ShutterControlMode.Triggered:
                         TriggeredIOTrigger2 = (byte)(2 + value);
                         break;
                 }

@@ -226,9 +226,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                     // which need ActiveMode as just read. System state
                                                     // and the mode view update last.
                                                     GetProfile();
-                                                    wait(20);
+                                                    wait(Constants_System.WAIT_TIME);
                                                     Get_ActiveMode(false);
-                                                    wait(20);
+                                                    wait(Constants_System.WAIT_TIME);
                                                     getShutters(0);
                                                     getShutters(1);
                                                     getActiveStatesAndSettings(ActiveMode);
@@ -411,14 +411,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             _change_flags["ManualSyncModeSel"] = false;
                                         // The 20 ms pauses separate consecutive device reads. The
                                         // same spacing is used between every pair of reads below.
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         Get_ManualSyncDelayMax(true);
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["ManualSyncDelay"] == false)
                                             Get_ManualSyncDelay(true);
                                         else
                                             _change_flags["ManualSyncDelay"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["ManualSyncDelayUnit"] == false)
                                             Get_ManualSyncDelayUnit(true);
                                         else
@@ -430,14 +430,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             Get_ExternalSyncMode(true);
                                         else
                                             _change_flags["ExternalSyncModeSel"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         Get_ExternalSyncDelayMax(true);
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["ExternalSyncDelay"] == false)
                                             Get_ExternalSyncDelay(true);
                                         else 
                                             _change_flags["ExternalSyncDelay"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["ExternalSyncDelayUnit"] == false)
                                             Get_ExternalSyncDelayUnit(true);
                                         else
@@ -449,14 +449,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             Get_InternalSyncMode(true);
                                         else
                                             _change_flags["InternalSyncModeSel"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         Get_InternalSyncDelayMax(true);
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["InternalSyncDelay"] == false)
                                             Get_InternalSyncDelay(true);
                                         else
                                             _change_flags["InternalSyncDelay"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["InternalSyncDelayUnit"] == false)
                                             Get_InternalSyncDelayUnit(true);
                                         else
@@ -468,14 +468,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             Get_TriggeredSyncMode(true);
                                         else
                                             _change_flags["TriggeredSyncModeSel"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         Get_TriggeredSyncDelayMax(true);
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["TriggeredSyncDelay"] == false)
                                             Get_TriggeredSyncDelay(true);
                                         else
                                             _change_flags["TriggeredSyncDelay"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["TriggeredSyncDelayUnit"] == false)
                                             Get_TriggeredSyncDelayUnit(true);
                                         else
@@ -526,17 +526,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             )
                                         {
                                             Get_DblTapTimeout();
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             Get_KnobTimeout();
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             Get_KnobLEDEnable();
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             Get_KnobBrightnessPercent();
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             Get_KnobDimmingEnable();
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             Get_KnobDimmingTimeout();
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             Get_KnobDimmingBrightnessPercent();
                                         }
                                         else
@@ -586,13 +586,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // read just above, before this check.
                                     if (status_word[9] == '1') // s_InternalModeOpenTimes[0] + s_InternalModeOpenTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
                                     {
-                                        if (_channel_VMs[0].Shutter_Settings.InternalModeSignalType == 0)
+                                        if (_channel_VMs[0].Shutter_Settings.InternalModeSignalType == (int)_ShutterInternMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["InternalOpenTime1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeOpenTime(true);
                                             else 
                                                 _change_flags["InternalOpenTime1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["InternalOpenTimeUnit1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeOpenTimeUnit(true);
                                             else
@@ -604,7 +604,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeFrequency(true);
                                             else
                                                 _change_flags["InternalFrequency1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["InternalDutyCycle1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeDutycycle(true);
                                             else
@@ -613,13 +613,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     if (status_word[8] == '1') // s_InternalModeOpenTimes[1] + s_InternalModeOpenTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
                                     {
-                                        if (_channel_VMs[1].Shutter_Settings.InternalModeSignalType == 0)
+                                        if (_channel_VMs[1].Shutter_Settings.InternalModeSignalType == (int)_ShutterInternMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["InternalOpenTime2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeOpenTime(true);
                                             else
                                                 _change_flags["InternalOpenTime2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if(_change_flags["InternalOpenTimeUnit2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeOpenTimeUnit(true);
                                             else
@@ -631,7 +631,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeFrequency(true);
                                             else
                                                 _change_flags["InternalFrequency2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["InternalDutyCycle2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeDutycycle(true);
                                             else
@@ -643,13 +643,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // again, under the same flags as the open-time bit.
                                     if (status_word[7] == '1') // s_InternalModeCloseTimes[0] + s_InternalModeCloseTimeUnits[0] + s_InternalModeFrequencies[0] + s_InternalModeDutycycles[0]
                                     {
-                                        if (_channel_VMs[0].Shutter_Settings.InternalModeSignalType == 0)
+                                        if (_channel_VMs[0].Shutter_Settings.InternalModeSignalType == (int)_ShutterInternMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["InternalCloseTime1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeCloseTime(true);
                                             else
                                                 _change_flags["InternalCloseTime1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["InternalCloseTimeUnit1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeCloseTimeUnit(true);
                                             else
@@ -661,7 +661,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeFrequency(true);
                                             else
                                                 _change_flags["InternalFrequency1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["InternalDutyCycle1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_InternalModeDutycycle(true);
                                             else
@@ -670,13 +670,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     if (status_word[6] == '1') // s_InternalModeCloseTimes[1] + s_InternalModeCloseTimeUnits[1] + s_InternalModeFrequencies[1] + s_InternalModeDutycycles[1]
                                     {
-                                        if (_channel_VMs[1].Shutter_Settings.InternalModeSignalType == 0)
+                                        if (_channel_VMs[1].Shutter_Settings.InternalModeSignalType == (int)_ShutterInternMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["InternalCloseTime2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeCloseTime(true);
                                             else
                                                 _change_flags["InternalCloseTime2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["InternalCloseTimeUnit2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeCloseTimeUnit(true);
                                             else
@@ -688,7 +688,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeFrequency(true);
                                             else
                                                 _change_flags["InternalFrequency2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["InternalDutyCycle2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_InternalModeDutycycle(true);
                                             else
@@ -728,13 +728,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     if (status_word[1] == '1') // s_TriggeredModeOpenTimes[0] + s_TriggeredModeOpenTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
                                     {
-                                        if (_channel_VMs[0].Shutter_Settings.TriggeredModeSignalType == 0)
+                                        if (_channel_VMs[0].Shutter_Settings.TriggeredModeSignalType == (int)_ShutterTriggeredMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["TriggeredOpenTime1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeOpenTime(true);
                                             else
                                                 _change_flags["TriggeredOpenTime1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredOpenTimeUnit1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeOpenTimeUnit(true);
                                             else
@@ -746,7 +746,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeFrequency(true);
                                             else
                                                 _change_flags["TriggeredFrequency1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredDutyCycle1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeDutycycle(true);
                                             else
@@ -755,13 +755,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     if (status_word[0] == '1') // s_TriggeredModeOpenTimes[1] + s_TriggeredModeOpenTimeUnits[1] + s_TriggeredModeFrequencies[1] + s_TriggeredModeDutycycles[1]
                                     {
-                                        if (_channel_VMs[1].Shutter_Settings.TriggeredModeSignalType == 0)
+                                        if (_channel_VMs[1].Shutter_Settings.TriggeredModeSignalType == (int)_ShutterTriggeredMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["TriggeredOpenTime2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeOpenTime(true);
                                             else 
                                                 _change_flags["TriggeredOpenTime2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredOpenTimeUnit2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeOpenTimeUnit(true);
                                             else
@@ -773,7 +773,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeFrequency(true);
                                             else
                                                 _change_flags["TriggeredFrequency2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredDutyCycle2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeDutycycle(true);
                                             else
@@ -790,13 +790,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                 {
                                     if (status_word[15] == '1') // s_TriggeredModeCloseTimes[0] + s_TriggeredModeCloseTimeUnits[0] + s_TriggeredModeFrequencies[0] + s_TriggeredModeDutycycles[0]
                                     {
-                                        if (_channel_VMs[0].Shutter_Settings.TriggeredModeSignalType == 0)
+                                        if (_channel_VMs[0].Shutter_Settings.TriggeredModeSignalType == (int)_ShutterTriggeredMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["TriggeredCloseTime1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeCloseTime(true);
                                             else 
                                                 _change_flags["TriggeredCloseTime1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredCloseTimeUnit1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeCloseTimeUnit(true);
                                             else 
@@ -808,7 +808,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeFrequency(true);
                                             else
                                                 _change_flags["TriggeredFrequency1"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredDutyCycle1"] == false)
                                                 _channel_VMs[0].Shutter_Settings.Get_TriggeredModeDutycycle(true);
                                             else
@@ -817,13 +817,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     if (status_word[14] == '1') // s_TriggeredModeCloseTimes[1] + s_TriggeredModeCloseTimeUnits[1] + s_TriggeredModeFrequencies[1] + s_TriggeredModeDutycycles[1]
                                     {
-                                        if (_channel_VMs[1].Shutter_Settings.TriggeredModeSignalType == 0)
+                                        if (_channel_VMs[1].Shutter_Settings.TriggeredModeSignalType == (int)_ShutterTriggeredMode_SignalType.Toggle)
                                         {
                                             if (_change_flags["TriggeredCloseTime2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeCloseTime(true);
                                             else
                                                 _change_flags["TriggeredCloseTime2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredCloseTimeUnit2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeCloseTimeUnit(true);
                                             else
@@ -835,7 +835,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeFrequency(true);
                                             else
                                                 _change_flags["TriggeredFrequency2"] = false;
-                                            wait(20);
+                                            wait(Constants_System.WAIT_TIME);
                                             if (_change_flags["TriggeredDutyCycle2"] == false)
                                                 _channel_VMs[1].Shutter_Settings.Get_TriggeredModeDutycycle(true);
                                             else
@@ -878,7 +878,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             _channel_VMs[0].Shutter_Settings.Get_TriggeredModeTriggerDelay(true);
                                         else
                                             _change_flags["TriggeredTriggerDelay1"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["TriggeredTriggerDelayUnit1"] == false)
                                             _channel_VMs[0].Shutter_Settings.Get_TriggeredModeTriggerDelayUnit(true);
                                         else
@@ -890,7 +890,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             _channel_VMs[1].Shutter_Settings.Get_TriggeredModeTriggerDelay(true);
                                         else
                                             _change_flags["TriggeredTriggerDelay2"] = false;
-                                        wait(20);
+                                        wait(Constants_System.WAIT_TIME);
                                         if (_change_flags["TriggeredTriggerDelayUnit2"] == false)
                                             _channel_VMs[1].Shutter_Settings.Get_TriggeredModeTriggerDelayUnit(true);
                                         else
@@ -901,7 +901,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // other value reads nothing.
                                     if (status_word[7] == '1') // s_ManualChannelIOTriggers[0] + s_ExternalChannelIOTriggers[0] + s_InternalChannelIOTriggers[0] + s_TriggeredChannelIOTriggers[0]
                                     {
-                                        if (ActiveMode == 0)
+                                        if (ActiveMode == (byte)_ShutterControlMode.Manual)
                                         {
                                             if (_change_flags["ManualIOTrigger1"] == false)
                                                 Get_ManualIOTrigger1(true);
@@ -909,14 +909,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["ManualIOTrigger1"] = false;
 
                                         }
-                                        else if (ActiveMode == 1)
+                                        else if (ActiveMode == (byte)_ShutterControlMode.External)
                                         {
                                             if (_change_flags["ExternalIOTrigger1"] == false)
                                                 Get_ExternalIOTrigger1(true);
                                             else
                                                 _change_flags["ExternalIOTrigger1"] = false;
                                         }
-                                        else if (ActiveMode == 2)
+                                        else if (ActiveMode == (byte)_ShutterControlMode.Internal)
                                         {
 
                                             if (_change_flags["InternalIOTrigger1"] == false)
@@ -924,7 +924,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             else
                                                 _change_flags["InternalIOTrigger1"] = false;
                                         }
-                                        else if (ActiveMode == 3)
+                                        else if (ActiveMode == (byte)_ShutterControlMode.Triggered)
                                         {
 
                                             if (_change_flags["TriggeredIOTrigger1"] == false)
@@ -935,7 +935,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     }
                                     if (status_word[6] == '1') // s_ManualChannelIOTriggers[1] + s_ExternalChannelIOTriggers[1] + s_InternalChannelIOTriggers[1] + s_TriggeredChannelIOTriggers[1]
                                     {
-                                        if (ActiveMode == 0)
+                                        if (ActiveMode == (byte)_ShutterControlMode.Manual)
                                         {
                                             if (_change_flags["ManualIOTrigger2"] == false)
                                                 Get_ManualIOTrigger2(true);
@@ -943,14 +943,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                                 _change_flags["ManualIOTrigger2"] = false;
 
                                         }
-                                        else if (ActiveMode == 1)
+                                        else if (ActiveMode == (byte)_ShutterControlMode.External)
                                         {
                                             if (_change_flags["ExternalIOTrigger2"] == false)
                                                 Get_ExternalIOTrigger2(true);
                                             else
                                                 _change_flags["ExternalIOTrigger2"] = false;
                                         }
-                                        else if (ActiveMode == 2)
+                                        else if (ActiveMode == (byte)_ShutterControlMode.Internal)
                                         {
 
                                             if (_change_flags["InternalIOTrigger2"] == false)
@@ -958,7 +958,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                             else
                                                 _change_flags["InternalIOTrigger2"] = false;
                                         }
-                                        else if (ActiveMode == 3)
+                                        else if (ActiveMode == (byte)_ShutterControlMode.Triggered)
                                         {
 
                                             if (_change_flags["TriggeredIOTrigger2"] == false)

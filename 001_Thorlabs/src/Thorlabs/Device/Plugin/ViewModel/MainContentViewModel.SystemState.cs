@@ -320,9 +320,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private void GetSystemState()
         {
             Get_InterlockState(false);
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
             Get_UnlockedState(false);
-            wait(20);
+            wait(Constants_System.WAIT_TIME);
         }
 
         private void UpdateOnStatePropertyChanged(string prop_name)

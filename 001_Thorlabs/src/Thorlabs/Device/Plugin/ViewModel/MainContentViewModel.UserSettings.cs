@@ -150,7 +150,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 bool bactive = false;
                 // Checks both channels. bactive becomes true when at least one channel has
                 // EnableChannel set. This assumes Channel_VMs holds at least two entries.
-                for (int ch = 1; ch <= 2; ch++)
+                for (int ch = 1; ch <= Constants_System.TOTAL_CHANNELS; ch++)
                 {
                     if (Channel_VMs[ch - 1].EnableChannel)
                     {
@@ -352,7 +352,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 userSetting.CB_Foreground = (SolidColorBrush)Application.Current.Resources["ReadOnlyBorderBrushKey"];
                 userSetting.IsDeletable = false;
                 //
-                for (int ch = 1; ch <= 2; ch++)
+                for (int ch = 1; ch <= Constants_System.TOTAL_CHANNELS; ch++)
                 {
                     var shutter = userSetting.Model.Shutter_Settings_List[ch - 1];
                 }

@@ -384,8 +384,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             this.serialNumber = SC30_DeviceDataService._existing_device_list[id].SerialNumber;
 
-            this.FirmwareVersion = "1.0";
-            this.SoftwareVersion = "1.0";
+            this.FirmwareVersion = Constants_System.Firmware_Version;
+            this.SoftwareVersion = Constants_System.Software_Version;
             this.IsDeviceOpen = false;
             this.IsStandAlone = SC30_DevicePlugin.IsStandAlone;
             // Falls back to the fixed product page when the product object supplies no link.
@@ -415,8 +415,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
             Device_About_Settings = new DeviceAboutSettings();
 
             // Default precision: one decimal place for general values and two for frequencies.
-            Decimal_Place = 1;
-            Freq_Decimal_Place = 2;
+            Decimal_Place = Constants_System.DECIMAL_PLACE;
+            Freq_Decimal_Place = Constants_System.FREQ_DECIMAL_PLACE;
 
             // Channel and choice-list view models must exist before user settings are applied.
             create_VMs();
@@ -470,7 +470,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 if (_channel_VMs.Count == 0)
                 {
                     // One view model per shutter channel; Channel_Index is 1-based.
-                    for(int i=1; i<=2; i++)
+                    for(int i=1; i<=Constants_System.TOTAL_CHANNELS; i++)
                     {
                         // Every channel shares the same device data service as the main view
                         // model.
