@@ -49,7 +49,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             if (String.IsNullOrEmpty(handle.Name))
             {
-                throw new Exception(String.Concat("Cannot create Handle for parameter '", paraName, "'"));
+                throw new Exception("Cannot create Handle for parameter '" + paraName + "'");
             }
         }
 
@@ -57,7 +57,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             if (String.IsNullOrEmpty(handle.Name))
             {
-                throw new Exception(String.Concat("Cannot create Handle for array '", arrayName, "'"));
+                throw new Exception("Cannot create Handle for array '" + arrayName + "'");
             }
         }
 
@@ -77,7 +77,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 isParamHandleValid(ref this._hEnableChannel, "enasble_channel");
                 // Main_VM must be assigned before this method runs with an open device, or this
                 // indexer access throws NullReferenceException.
-                this.Main_VM._change_flags[String.Concat("EnableChannel", this.Channel_Index.ToString())] = false;
+                this.Main_VM._change_flags["EnableChannel" + this.Channel_Index.ToString()] = false;
 
                 if (this._hChannelSoftwareTrigger == null)
                 {
@@ -109,7 +109,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 }
                 isArrayHandleValid(ref this._hSelectedShutter, "selected_shutter");
 
-                this.Main_VM._change_flags[String.Concat("SelectedShutter", this.Channel_Index.ToString())] = false;
+                this.Main_VM._change_flags["SelectedShutter" + this.Channel_Index.ToString()] = false;
 
                 if (this._hActiveShutterType == null)
                 {
@@ -692,7 +692,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 OnPropertyChanged("SelectedShutter");                
                 if (isDeviceOpen)
                 {
-                    this.Main_VM._change_flags[String.Concat("SelectedShutter", this.Channel_Index.ToString())] = true;
+                    this.Main_VM._change_flags["SelectedShutter" + this.Channel_Index.ToString()] = true;
                     try
                     {
                         // The name is copied into a buffer of Size1 bytes with a NUL terminator. A
@@ -764,7 +764,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     // The flag marks a pending local change for this channel. initChannelViewModel
                     // clears the same key.
-                    this.Main_VM._change_flags[String.Concat("EnableChannel", this.Channel_Index.ToString())] = true;
+                    this.Main_VM._change_flags["EnableChannel" + this.Channel_Index.ToString()] = true;
                     try
                     {
                         this.byteValue = (this._enableChannel) ? (byte)1 : (byte)0;
