@@ -800,17 +800,17 @@ namespace RalsaTo
                     sProgram = uninstallCommand;
                 else
                 {
-                    string[] sValue = uninstallCommand.Split(new string[] { " /" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] sParts = uninstallCommand.Split(new string[] { " /" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (sValue.Count() > 1)
+                    if (sParts.Count() > 1)
                     {
-                        for (int i = 1; i < sValue.Count(); i++)
+                        for (int i = 1; i < sParts.Count(); i++)
                         {
-                            arguments = (arguments == null ? "/" : arguments + " /") + sValue[i];
+                            arguments = (arguments == null ? "/" : arguments + " /") + sParts[i];
                         }
                     }
 
-                    sProgram = sValue[0];
+                    sProgram = sParts[0];
                 }
 
                 if (string.IsNullOrWhiteSpace(sProgram) == false)
@@ -1154,8 +1154,7 @@ namespace RalsaTo
                         // boxes run off the UI thread and every UI update inside goes through the
                         // dispatcher. Because StartInstall is async void, this task completes at
                         // its first await and does not track the whole sequence.
-                        Task task = new Task(StartInstall);
-                        task.Start();
+                        new Task(StartInstall).Start();
                     })
                 ));
             }
